@@ -776,7 +776,7 @@ namespace AiBallMultiview
             {
                 switch (status)
                 {
-                    case ConnectionStatus.Closed:
+                    case ConnectionStatus.Disconnected:
                         Bt_Multi.Enabled = false;
                         Bt_Record.Enabled = false;
                         Bt_Search.Enabled = true;
@@ -796,7 +796,7 @@ namespace AiBallMultiview
                             }
                         }
                         break;
-                    case ConnectionStatus.Open:
+                    case ConnectionStatus.Streaming:
                         Bt_Multi.Enabled = true;
                         Bt_Record.Enabled = true;
                         Bt_Search.Enabled = false;
@@ -827,12 +827,12 @@ namespace AiBallMultiview
         public void OnConnectionError(AiBallConnection conn)
         {
             MessageBox.Show("Error connecting to AiBall");
-            SetButtonState(ConnectionStatus.Closed);
+            SetButtonState(ConnectionStatus.Disconnected);
         }
 
         public void OnConnectionSuccessful(AiBallConnection conn)
         {
-            SetButtonState(ConnectionStatus.Open);
+            SetButtonState(ConnectionStatus.Streaming);
         }
 
         public void OnFrame(AiBallConnection conn, Byte[] frame)
@@ -851,7 +851,7 @@ namespace AiBallMultiview
 
         public void OnDisconnect(AiBallConnection conn)
         {
-            SetButtonState(ConnectionStatus.Closed);
+            SetButtonState(ConnectionStatus.Disconnected);
             PbAiball_Conn.Image = Resources.Nulldisplay;
             // flag is 0 only after Show_connect opens a single view. Closing, Exit and the return
             // to the four-way view set it to 1 first. So "lost the signal" appears only when the
@@ -972,7 +972,7 @@ namespace AiBallMultiview
         {
             String[] ips = _engine.SearchForAiBalls(3000);
             SearchCompleted(ips);
-            SetButtonState(ConnectionStatus.Closed);
+            SetButtonState(ConnectionStatus.Disconnected);
         }
 
         /// <summary>
@@ -1227,7 +1227,7 @@ namespace AiBallMultiview
             // With item null, SetButtonState leaves the page buttons untouched until a search has
             // run.
             item = null;//camname reset
-            SetButtonState(ConnectionStatus.Closed);
+            SetButtonState(ConnectionStatus.Disconnected);
             Main_Panel.Visible = true;
             try
             {
@@ -1558,11 +1558,11 @@ namespace AiBallMultiview
         }
         private void button_Record(object sender, EventArgs e)
         {
-            if (_conn.Status == ConnectionStatus.Closed)
+            if (_conn.Status == ConnectionStatus.Disconnected)
             {
                 Bt_Record.BackgroundImage = Resources.record_inactive;
             }
-            else if (_conn.Status == ConnectionStatus.Open)
+            else if (_conn.Status == ConnectionStatus.Streaming)
             {
                 Bt_Record.BackgroundImage = Resources.record_up;
             }
@@ -1578,7 +1578,7 @@ namespace AiBallMultiview
             {
                 _conn.StopRecording();
                 lblSearchStatus.Text = "Recorded";
-                SetButtonState(ConnectionStatus.Open);
+                SetButtonState(ConnectionStatus.Streaming);
                 this.PbAiball_Conn.Enabled = true;
                 Bt_Record.BackgroundImage = Resources.record_up;               
             }

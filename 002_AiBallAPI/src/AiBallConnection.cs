@@ -168,7 +168,8 @@ namespace AiBallAPI
                 HttpWebResponse response = (HttpWebResponse)http.GetResponse();
 
                 string contentType = response.GetResponseHeader("content-type");
-                imgstream = new BinaryReader(response.GetResponseStream());
+                // Buffered, since the splitter reads one byte at a time.
+                imgstream = new BinaryReader(new BufferedStream(response.GetResponseStream()));
                 split = new StreamSplit(imgstream);
 
                 _collecting = true;
@@ -296,6 +297,14 @@ namespace AiBallAPI
             }
             catch (Exception e1)
             {
+                // A worker that fails before the first frame could not reach the camera.
+                if (_status == ConnectionStatus.Connecting)
+                {
+                    foreach (IAiBallObserver o in _observers)
+                    {
+                        o.OnConnectionError(this);
+                    }
+                }
             }
             finally
             {

@@ -82,7 +82,7 @@ namespace AiBallAPI
                 Thread listener = new Thread(ServerListener);
                 listener.Start();
                 var buffer = new byte[60];
-                var client = new UdpClient("255.255.255.255", GlobalConfig.AIBALL_QUERY_PORT);
+                var client = new UdpClient(GlobalConfig.AIBALL_QUERY_ADDRESS, GlobalConfig.AIBALL_QUERY_PORT);
                 buffer = Encoding.ASCII.GetBytes(GlobalConfig.AIBALL_QUERY_REQUEST_STRING);
                 client.Send(buffer, buffer.Length);
                 // Responses are accepted only while this sleep lasts; Abort and closing the socket

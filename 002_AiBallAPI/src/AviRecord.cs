@@ -731,9 +731,9 @@ namespace AiBallAPI
 			// The video stream's scale is 1000 (set in AviOpen), so rate/scale gives fps. For
 			// example, 8 fps is stored as 8000.
 			file_head.AVIStreamHeader1.wRate = (int) (frameRateVideo * 1000);
-			// Milliseconds per frame. For example, 8 fps gives 125.
-			double msPerFrame = 1000 / frameRateVideo;
-			file_head.MainAVIHeader.dwMicroSecPerFrame = (int) msPerFrame;
+			// Microseconds per frame. For example, 8 fps gives 125000.
+			double usPerFrame = 1000000 / frameRateVideo;
+			file_head.MainAVIHeader.dwMicroSecPerFrame = (int) usPerFrame;
 			file_head.AVIStreamHeader1.wLength = (int) (file_head.MainAVIHeader.dwTotalFrames);
 			
 			try

@@ -1,3 +1,4 @@
+using System;
 namespace AiBallAPI
 {
     class GlobalConfig
@@ -30,6 +31,12 @@ namespace AiBallAPI
         /// Discovery uses two ports: the query goes out on one and replies come back on the other.
         /// </summary>
         public static readonly int AIBALL_QUERY_PORT = 10000;
+        /// <summary>
+        /// Where the query is sent: the broadcast address unless AIBALL_QUERY_ADDRESS names
+        /// another.
+        /// </summary>
+        public static readonly string AIBALL_QUERY_ADDRESS =
+            Environment.GetEnvironmentVariable("AIBALL_QUERY_ADDRESS") ?? "255.255.255.255";
         public static readonly int AIBALL_QUERY_RESPONSE_PORT = 10001;
 
         /// <summary>

@@ -105,8 +105,8 @@ namespace AiBallAPI
         }
 
         /// <summary>
-        /// Bytes are appended only after the boundary test, so the returned data never contains the
-        /// boundary line. It does keep the line break just before it.
+        /// The returned data stops where the boundary starts, so it never contains the boundary
+        /// line. It does keep the line break just before it.
         /// </summary>
         public byte[] readToBoundary(string boundary)
         {
@@ -159,6 +159,7 @@ namespace AiBallAPI
 
                 data.WriteByte((byte)c);
             }
+            data.SetLength(curpos);
             return data.ToArray();
         }
 

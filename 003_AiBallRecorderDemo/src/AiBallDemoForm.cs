@@ -63,6 +63,10 @@ namespace AiBallRecorderDemo
 		private string profileXml;
 		private static AiBallAPI.AiBallConnection _conn;
 		private static string tmpconnection;
+		/// <summary>
+		/// The camera's address in ad-hoc mode: 192.168.2.1 unless AIBALL_ADHOC_ADDRESS names another.
+		/// </summary>
+		private static readonly string AdHocAddress = Environment.GetEnvironmentVariable("AIBALL_ADHOC_ADDRESS") ?? "192.168.2.1";
 		[DllImport("kernel32", EntryPoint = "WritePrivateProfileStringW", SetLastError = true, CharSet = CharSet.Unicode, ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
 		private static extern long WritePrivateProfileString(
 		 string section,
@@ -1408,7 +1412,7 @@ namespace AiBallRecorderDemo
 			_initialConnection = true;
 			// If the previous connection used the same address, it is torn down and unobserved
 			// first, so the engine does not hold two connections to one IP.
-			if (tmpconnection == INFRAIP.Text || tmpconnection == "192.168.2.1")
+			if (tmpconnection == INFRAIP.Text || tmpconnection == AdHocAddress)
 			{
 				_conn.Disconnect();
 				_engine.RemoveAiBallConnection(_conn.IP);
@@ -1422,8 +1426,8 @@ namespace AiBallRecorderDemo
 			}
 			else
 			{
-				_conn = _engine.AddAiBallConnection("192.168.2.1");
-				tmpconnection = "192.168.2.1";
+				_conn = _engine.AddAiBallConnection(AdHocAddress);
+				tmpconnection = AdHocAddress;
 			}
 
 			_conn.AddObserver(this);
@@ -1549,7 +1553,7 @@ namespace AiBallRecorderDemo
 		}
 
 		/// <summary>
-		/// Waits 15 seconds before opening the camera's setup page at the same fixed address used
+		/// Waits 15 seconds before opening the camera's setup page at the same address used
 		/// in ad-hoc mode.
 		/// </summary>
 		public void setupthread()
@@ -1562,7 +1566,7 @@ namespace AiBallRecorderDemo
 				writeLog("pointing to navigate");
 				webBrowser1.Dock = DockStyle.None;
 				webBrowser1.AllowNavigation = true;
-				webBrowser1.Navigate("http://192.168.2.1/");
+				webBrowser1.Navigate("http://" + AdHocAddress + "/");
 				webBrowser1.ScrollBarsEnabled = true;
 				writeLog("navigate page in setupthrd");
 
@@ -1583,7 +1587,7 @@ namespace AiBallRecorderDemo
 				writeLog("btnSetupstarted");
 
 				System.Threading.Thread.Sleep(20000);
-				webBrowser1.Navigate("http://192.168.2.1/");
+				webBrowser1.Navigate("http://" + AdHocAddress + "/");
 
 			}
 			else if (btnSetup.Text == "Next")
