@@ -1405,7 +1405,7 @@ namespace AiBallRecorderDemo
 
 		/// <summary>
 		/// Builds the single live connection. The address is INFRAIP in Infrastructure mode and the
-		/// fixed ad-hoc address otherwise.
+		/// ad-hoc address setting otherwise.
 		/// </summary>
 		public void ThreadForDisplay()
 		{
