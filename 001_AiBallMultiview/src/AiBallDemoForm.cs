@@ -1017,7 +1017,7 @@ namespace AiBallMultiview
             }
             else
             {
-                Invoke(new SearchCompletedDelegate(SearchCompleted), ips);
+                Invoke(new SearchCompletedDelegate(SearchCompleted), new object[] { ips });
             }
         }
         #region back
@@ -1197,7 +1197,8 @@ namespace AiBallMultiview
         #endregion
         /// <summary>
         /// flag = 1 before disconnecting suppresses the lost-signal message during shutdown. The
-        /// try also covers _waveOut being null when audio failed to start.
+        /// try also covers _waveOut being null when audio failed to start. Closing the main form
+        /// ends the program; Application.Exit here would raise this event again, without end.
         /// </summary>
         private void AiBallDemoForm_FormClosing(object sender, FormClosingEventArgs e)
         {
@@ -1215,8 +1216,6 @@ namespace AiBallMultiview
             {
             }
             Disconnec_multi();
-            
-            Application.Exit();
         }
         /// <summary>
         /// Starts audio playback and loads settings. If WaveOut cannot be created, the exception is

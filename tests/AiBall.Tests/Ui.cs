@@ -122,9 +122,19 @@ namespace AiBall.Tests
 
         public void ClickMenu(string name)
         {
-            ToolStripItem item = _form.Controls.OfType<MenuStrip>().Single().Items.Find(name, true).Single();
+            ToolStripMenuItem item = Menu(_form.MainMenuStrip.Items, name);
             item.PerformClick();
             Pump(50);
+        }
+
+        static ToolStripMenuItem Menu(ToolStripItemCollection items, string name)
+        {
+            foreach (ToolStripMenuItem item in items.OfType<ToolStripMenuItem>())
+            {
+                ToolStripMenuItem found = item.Name == name ? item : Menu(item.DropDownItems, name);
+                if (found != null) return found;
+            }
+            return null;
         }
 
         public static TValue Field<TValue>(object target, string name)
