@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using AiBallAPI;
 using AiBallMultiview;
@@ -229,6 +230,54 @@ namespace AiBall.Tests
                 Assert.Equal(2, Ui.Field<int>(form, "cam_num"));
                 Assert.Equal(new[] { "Door", "Yard" }, Ui.Field<string[]>(form, "cam_name").Take(2).ToArray());
             });
+        }
+
+        [Fact]
+        public void TileFollowsOnlyItsOwnConnection()
+        {
+            MainForm tile = new MainForm();
+            Assert.Null(tile.alive());
+            tile.connect("127.0.0.2");
+            Assert.Equal("127.0.0.2", tile.alive());
+            Assert.True(tile.IsConnected);
+            Cameras.WaitFor(() => tile.bData != null, 5000, "a frame");
+
+            // The camera at .9 cannot be reached; the earlier stream's frames no longer count.
+            tile.connect("127.0.0.9");
+            Assert.Null(tile.bData);
+            Cameras.WaitFor(() => !tile.IsConnected, 5000, "dropped");
+            Thread.Sleep(300);
+            Assert.Null(tile.bData);
+            Assert.Equal("127.0.0.9", tile.alive());
+
+            tile.connect("127.0.0.3");
+            Cameras.WaitFor(() => tile.bData != null, 5000, "a frame again");
+            tile.disconnect();
+            Thread.Sleep(300);
+            Assert.Null(tile.alive());
+            Assert.Null(tile.bData);
+            Assert.False(tile.IsConnected);
+        }
+
+        [Fact]
+        public void PagingIsOfferedOnlyForMoreThanFourCameras()
+        {
+            _cameras[5].Stop();
+            try
+            {
+                Ui.Run(() => new AiBallDemoForm(), (form, ui) =>
+                {
+                    ui.Click("Bt_Search");
+                    ui.WaitFor(() => ui.Find<Label>("lblSearchStatus").Text == "4 Ai-Balls found", 8000, "search finished");
+                    ui.WaitFor(() => ui.Find<Button>("Bt_Search").Enabled, 3000, "buttons set");
+                    Assert.False(ui.Find<Button>("Bt_Next").Enabled);
+                    Assert.False(ui.Find<Button>("Bt_Pre").Enabled);
+                });
+            }
+            finally
+            {
+                _cameras[5].Start();
+            }
         }
     }
 }
