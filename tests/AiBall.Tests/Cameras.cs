@@ -44,6 +44,18 @@ namespace AiBall.Tests
             return dir;
         }
 
+        /// <summary>
+        /// A fresh settings folder for one test: the program's folder under a new XDG_CONFIG_HOME,
+        /// made as the installer would. Returns its preference.ini path.
+        /// </summary>
+        public static string SettingsFile(string program)
+        {
+            string home = TempDir();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+            Directory.CreateDirectory(Path.Combine(home, program));
+            return Path.Combine(home, program, "preference.ini");
+        }
+
         public static void WaitFor(Func<bool> condition, int timeoutMs, string what)
         {
             DateTime end = DateTime.Now.AddMilliseconds(timeoutMs);

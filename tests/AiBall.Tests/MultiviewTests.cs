@@ -19,19 +19,13 @@ namespace AiBall.Tests
     {
         readonly Cameras _cameras;
         readonly string _home = Cameras.TempDir();
+        readonly string _ini = Cameras.SettingsFile("Ai-Ball Multiview");
         static readonly string[] Tiles = { "PbAiball", "PbAiball1", "PbAiball2", "PbAiball3" };
         static readonly string[] Names = { "label_cam", "label_cam1", "label_cam2", "label_cam3" };
 
         public MultiviewTests(Cameras cameras)
         {
             _cameras = cameras;
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _home);
-            Directory.CreateDirectory(Path.Combine(_home, "Ai-Ball Multiview"));
-        }
-
-        string Ini
-        {
-            get { return Path.Combine(_home, "Ai-Ball Multiview", "preference.ini"); }
         }
 
         static bool ShowsFrame(PictureBox picture)
@@ -61,13 +55,13 @@ namespace AiBall.Tests
         [Fact]
         public void SearchShowsFourNamedLiveTilesAndStoresNewCameras()
         {
-            File.WriteAllText(Ini, "[PREFERENCE]\nPATH=" + _home + "\nNO_OF_CAM=1\nCAM0_IP=127.0.0.3\nCAM0_NAME=Door\n");
+            File.WriteAllText(_ini, "[PREFERENCE]\nPATH=" + _home + "\nNO_OF_CAM=1\nCAM0_IP=127.0.0.3\nCAM0_NAME=Door\n");
             Ui.Run(() => new AiBallDemoForm(), (form, ui) =>
             {
                 Search(ui);
                 Assert.Equal(new[] { "CAM1", "CAM2", "Door", "CAM3" }, TileNames(ui));
             });
-            string ini = File.ReadAllText(Ini);
+            string ini = File.ReadAllText(_ini);
             Assert.Contains("NO_OF_CAM=5", ini);
             Assert.Contains("CAM0_IP=127.0.0.3\nCAM0_NAME=Door", ini);
             Assert.Contains("CAM4_IP=127.0.0.5\nCAM4_NAME=CAM4", ini);
@@ -119,7 +113,7 @@ namespace AiBall.Tests
         [Fact]
         public void RecordButtonRecordsTheSingleView()
         {
-            File.WriteAllText(Ini, "[PREFERENCE]\nPATH=" + _home + "\n");
+            File.WriteAllText(_ini, "[PREFERENCE]\nPATH=" + _home + "\n");
             Ui.Run(() => new AiBallDemoForm(), (form, ui) =>
             {
                 Search(ui);
@@ -156,7 +150,7 @@ namespace AiBall.Tests
                 Assert.Equal("Garage", ui.Find<Label>("label_cam1").Text);
                 Assert.False(edit.Visible);
             });
-            Assert.Contains("CAM1_IP=127.0.0.2\nCAM1_NAME=Garage", File.ReadAllText(Ini));
+            Assert.Contains("CAM1_IP=127.0.0.2\nCAM1_NAME=Garage", File.ReadAllText(_ini));
         }
 
         [Fact]
@@ -169,7 +163,7 @@ namespace AiBall.Tests
                 ui.ClickMenu("File_Save");
                 ui.WaitForMessage("Settings saved successfully", 3000);
             });
-            string ini = File.ReadAllText(Ini);
+            string ini = File.ReadAllText(_ini);
             Assert.Contains("SAVEPATH=" + folder, ini);
             Assert.Contains("\nPATH=" + folder, ini);
         }
@@ -221,9 +215,9 @@ namespace AiBall.Tests
             {
                 Assert.Equal(videos, ui.Find<TextBox>("txtPath").Text);
             });
-            Assert.Equal("[PREFERENCE]\nPATH=" + videos + "\n", File.ReadAllText(Ini));
+            Assert.Equal("[PREFERENCE]\nPATH=" + videos + "\n", File.ReadAllText(_ini));
 
-            File.WriteAllText(Ini, "[PREFERENCE]\nPATH=/data/videos\nNO_OF_CAM=2\nCAM0_IP=127.0.0.7\nCAM0_NAME=Door\nCAM1_IP=127.0.0.8\nCAM1_NAME=Yard\n");
+            File.WriteAllText(_ini, "[PREFERENCE]\nPATH=/data/videos\nNO_OF_CAM=2\nCAM0_IP=127.0.0.7\nCAM0_NAME=Door\nCAM1_IP=127.0.0.8\nCAM1_NAME=Yard\n");
             Ui.Run(() => new AiBallDemoForm(), (form, ui) =>
             {
                 Assert.Equal("/data/videos", ui.Find<TextBox>("txtPath").Text);

@@ -18,22 +18,16 @@ namespace AiBall.Tests
     {
         readonly Cameras _cameras;
         readonly string _home = Cameras.TempDir();
+        readonly string _ini = Cameras.SettingsFile("Ai-Ball AV Recorder");
 
         public RecorderTests(Cameras cameras)
         {
             _cameras = cameras;
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _home);
-            Directory.CreateDirectory(Path.Combine(_home, "Ai-Ball AV Recorder"));
-        }
-
-        string Ini
-        {
-            get { return Path.Combine(_home, "Ai-Ball AV Recorder", "preference.ini"); }
         }
 
         void Settings(string mode, string address, string path)
         {
-            File.WriteAllText(Ini, "[PREFERENCE]\nINFRAIP=" + address + "\nPATH=" + path + "\nMODE=" + mode + "\n");
+            File.WriteAllText(_ini, "[PREFERENCE]\nINFRAIP=" + address + "\nPATH=" + path + "\nMODE=" + mode + "\n");
         }
 
         static AiBallConnection Connection
@@ -84,7 +78,7 @@ namespace AiBall.Tests
                 ui.WaitForMessage("Settings saved successfully", 3000);
                 ui.WaitFor(() => before.Status == ConnectionStatus.Disconnected, 3000, "old camera disconnected");
             });
-            string ini = File.ReadAllText(Ini);
+            string ini = File.ReadAllText(_ini);
             Assert.Contains("SAVEPATH=" + folder, ini);
             Assert.Contains("INFRAIP=127.0.0.4", ini);
             Assert.Contains("PATH=" + folder, ini);
