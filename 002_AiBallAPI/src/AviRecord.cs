@@ -794,8 +794,8 @@ namespace AiBallAPI
 		#region // write image
 		
 		/// <summary>
-		/// Appends one video chunk and its index entry. The offset, movi size and frame count
-		/// advance by the chunk size plus its 8-byte header.
+		/// Appends one video chunk and its index entry. The offset and movi size advance by the
+		/// chunk size, padded to even, plus its 8-byte header; the frame count by one.
 		/// </summary>
 		public void  AviWriteVideo(byte[] abyte0, int i)
 		{
@@ -825,10 +825,12 @@ namespace AiBallAPI
 			mp4.m_mp4para.TotalFrameNumber = mp4.m_mp4para.TotalFrameNumber + 1;
 			mp4.m_NumCurrentVideo++;
 			
-			file_head.moviListSize = file_head.moviListSize + h.FrameSize + 8;
+			// RIFF chunks start at even offsets, so an odd-sized frame is followed by a pad byte.
+			int padded = h.FrameSize + (h.FrameSize & 1);
+			file_head.moviListSize = file_head.moviListSize + padded + 8;
 			// For example, with the offset at 4 and a 5000-byte frame, the next chunk starts at
-			// 5012.
-			mp4.m_mp4para.dwChunkOffset = mp4.m_mp4para.dwChunkOffset + h.FrameSize + 8;
+			// 5012, and also after a 4999-byte frame.
+			mp4.m_mp4para.dwChunkOffset = mp4.m_mp4para.dwChunkOffset + padded + 8;
 			
 			try
 			{
@@ -836,6 +838,7 @@ namespace AiBallAPI
 				Util.intToByteArray_LSB(h.FrameSize, h.FccFrameSize);
 				this.avi_info.fd.Write(h.FccFrameSize, 0, 4);
 				this.avi_info.fd.Write(abyte0, 0, h.FrameSize);
+				this.avi_info.fd.Write(new byte[1], 0, padded - h.FrameSize);
 			}
 			catch (Exception e)
 			{

@@ -207,9 +207,9 @@ namespace AiBallCamera
 
         byte[] DrawFrame(int index)
         {
-            using (Bitmap bitmap = new Bitmap(320, 240))
+            using (Bitmap bitmap = new Bitmap(640, 480))
             using (Graphics g = Graphics.FromImage(bitmap))
-            using (Font font = new Font(FontFamily.GenericSansSerif, 14))
+            using (Font font = new Font(FontFamily.GenericSansSerif, 28))
             {
                 int level = Math.Max(0, Math.Min(255, 96 + 16 * Brightness));
                 g.Clear(Color.FromArgb(level, level, level));
@@ -217,8 +217,8 @@ namespace AiBallCamera
                 using (Brush brush = new SolidBrush(Color.FromArgb(ink, ink, ink)))
                 {
                     g.DrawString("CAM " + Number, font, brush, 10, 10);
-                    g.DrawString("frame " + index, font, brush, 10, 40);
-                    g.DrawString("brightness " + Brightness + "  contrast " + Contrast, font, brush, 10, 70);
+                    g.DrawString("frame " + index, font, brush, 10, 60);
+                    g.DrawString("brightness " + Brightness + "  contrast " + Contrast, font, brush, 10, 110);
                 }
                 MemoryStream jpeg = new MemoryStream();
                 bitmap.Save(jpeg, ImageFormat.Jpeg);

@@ -26,6 +26,7 @@ namespace AiBall.Tests
             for (int entry = idx1 + 8; entry < Bytes.Length; entry += 16)
             {
                 string tag = Tag(entry);
+                Assert.Equal(0, Int(entry + 8) % 2);
                 Assert.Equal(tag, Tag(0x2f8 + Int(entry + 8)));
                 Assert.Equal(Int(entry + 12), Int(0x2f8 + Int(entry + 8) + 4));
                 IndexTags.Add(tag);

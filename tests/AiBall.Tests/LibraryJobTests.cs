@@ -61,7 +61,7 @@ namespace AiBall.Tests
             Assert.Equal(new byte[] { 0xFF, 0xD8 }, frame.Take(2).ToArray());
             using (Image image = Image.FromStream(new MemoryStream(frame)))
             {
-                Assert.Equal(320, image.Width);
+                Assert.Equal(640, image.Width);
             }
             byte[] pcm = observer.Pcm[1];
             Assert.Equal(2 * 505 * 2, pcm.Length);
@@ -99,7 +99,7 @@ namespace AiBall.Tests
             Assert.DoesNotContain("boundary", System.Text.Encoding.ASCII.GetString(jpeg));
             using (Image image = Image.FromStream(new MemoryStream(jpeg)))
             {
-                Assert.Equal(240, image.Height);
+                Assert.Equal(480, image.Height);
             }
         }
 

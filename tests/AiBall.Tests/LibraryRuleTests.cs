@@ -95,7 +95,7 @@ namespace AiBall.Tests
             record.init(file);
             foreach (int index in frameIndexes)
             {
-                record.getImage(new byte[] { 0xFF, 0xD8, 1, 2, 0xFF, 0xD9 }, index);
+                record.getImage(new byte[] { 0xFF, 0xD8, 1, 2, 3, 0xFF, 0xD9 }, index);
                 Thread.Sleep(125);
             }
             foreach (int length in audioLengths) record.getAudio(new sbyte[length], 0);

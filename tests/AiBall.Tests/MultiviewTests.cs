@@ -30,7 +30,7 @@ namespace AiBall.Tests
 
         static bool ShowsFrame(PictureBox picture)
         {
-            return picture.Image != null && picture.Image.Width == 320;
+            return picture.Image != null && picture.Image.Width == 640;
         }
 
         static void Search(Ui ui)
