@@ -116,6 +116,7 @@ namespace AiBall.Tests
                 WaitForStream(ui, form, "127.0.0.3");
                 Assert.Equal(PlaybackState.Playing, Ui.Field<WaveOut>(form, "_waveOut").PlaybackState);
                 ui.WaitFor(() => Ui.Field<MemoryStream>(form, "_ms").Length > 0, 3000, "sound queued for WaveOut");
+                Assert.Empty(ui.Messages);
             });
         }
 
