@@ -179,7 +179,7 @@ namespace AiBallCamera
         /// One part's body: reset flag, audio length and frame index (big-endian), flags, audio
         /// reset count, then the ADPCM audio and the JPEG.
         /// </summary>
-        public byte[] NextPart()
+        byte[] NextPart()
         {
             MemoryStream part = new MemoryStream();
             byte[] audio = NextAudio();
@@ -248,7 +248,7 @@ namespace AiBallCamera
         /// IMA ADPCM: the first sample and the step index in a 4-byte header, then 504 4-bit
         /// codes, low nibble first.
         /// </summary>
-        public static void EncodeBlock(short[] samples, byte[] output, int offset)
+        static void EncodeBlock(short[] samples, byte[] output, int offset)
         {
             int predicted = samples[0];
             int index = 0;
