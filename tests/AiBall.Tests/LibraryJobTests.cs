@@ -113,8 +113,8 @@ namespace AiBall.Tests
             Assert.Equal(ConnectionStatus.Recording, conn.Status);
             Cameras.WaitFor(() => observer.Progress.Count >= 20, 8000, "record progress");
             conn.StopRecording();
-            conn.Disconnect();
             Assert.Equal(ConnectionStatus.Streaming, conn.Status);
+            conn.Disconnect();
             Assert.True(observer.Progress.Last() > observer.Progress.First());
 
             Avi avi = new Avi(file);
