@@ -23,6 +23,8 @@ namespace AiBallCamera
         public const int ResponsePort = 10001;
         const int BlockSamples = 505;
         const int BlocksPerFrame = 2;
+        // libgdiplus crashes when several threads draw text at once, so frames are drawn one at a time.
+        static readonly object DrawLock = new object();
 
         public readonly int Number;
         public readonly IPAddress Address;
@@ -207,6 +209,7 @@ namespace AiBallCamera
 
         byte[] DrawFrame(int index)
         {
+            lock (DrawLock)
             using (Bitmap bitmap = new Bitmap(640, 480))
             using (Graphics g = Graphics.FromImage(bitmap))
             using (Font font = new Font(FontFamily.GenericSansSerif, 28))
