@@ -300,7 +300,7 @@ namespace AiBallAPI
                 // A worker that fails before the first frame could not reach the camera.
                 if (_status == ConnectionStatus.Connecting)
                 {
-                    foreach (IAiBallObserver o in _observers)
+                    foreach (IAiBallObserver o in _observers.ToArray())
                     {
                         o.OnConnectionError(this);
                     }
@@ -322,7 +322,7 @@ namespace AiBallAPI
                 }
                 
                 _status = ConnectionStatus.Disconnected;
-                foreach (IAiBallObserver o in _observers)
+                foreach (IAiBallObserver o in _observers.ToArray())
                 {
                     o.OnDisconnect(this);
                 }
@@ -339,7 +339,7 @@ namespace AiBallAPI
             if (_status == ConnectionStatus.Connecting)
             {
                 _status = ConnectionStatus.Streaming;
-                foreach (IAiBallObserver o in _observers)
+                foreach (IAiBallObserver o in _observers.ToArray())
                 {
                     o.OnConnectionSuccessful(this);
                 }
@@ -354,7 +354,7 @@ namespace AiBallAPI
                     _aviRecord.getImage(img, _imgCurrentIndex);
                 }
                 _imgidx++;
-                foreach (IAiBallObserver o in _observers)
+                foreach (IAiBallObserver o in _observers.ToArray())
                 {
                     o.OnFrame(this, img);
                     if (_status == ConnectionStatus.Recording)
@@ -398,7 +398,7 @@ namespace AiBallAPI
 
             try
             {
-                foreach (IAiBallObserver o in _observers)
+                foreach (IAiBallObserver o in _observers.ToArray())
                 {
                     o.OnPCM(this, bytePcm);
                     if (_status == ConnectionStatus.Recording)

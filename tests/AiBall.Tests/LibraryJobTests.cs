@@ -27,6 +27,7 @@ namespace AiBall.Tests
             public readonly List<byte[]> Frames = new List<byte[]>();
             public readonly List<byte[]> Pcm = new List<byte[]>();
             public readonly List<int> Progress = new List<int>();
+            public bool LeaveOnDisconnect;
 
             void Add(string e) { lock (Events) Events.Add(e); }
             public int Count(string e) { lock (Events) return Events.Count(x => x == e); }
@@ -34,7 +35,11 @@ namespace AiBall.Tests
             public void OnConnectionSuccessful(AiBallConnection conn) { Add("success"); }
             public void OnFrame(AiBallConnection conn, byte[] frame) { lock (Frames) Frames.Add(frame); }
             public void OnPCM(AiBallConnection conn, byte[] pcm) { lock (Pcm) Pcm.Add(pcm); }
-            public void OnDisconnect(AiBallConnection conn) { Add("disconnect"); }
+            public void OnDisconnect(AiBallConnection conn)
+            {
+                Add("disconnect");
+                if (LeaveOnDisconnect) conn.RemoveObserver(this);
+            }
             public void OnRecordProgress(AiBallConnection conn, int bytesWritten) { lock (Progress) Progress.Add(bytesWritten); }
         }
 
@@ -73,6 +78,18 @@ namespace AiBall.Tests
             Assert.InRange(rising, 60, 66);
             Assert.Equal(ConnectionStatus.Disconnected, conn.Status);
             Assert.Equal(0, observer.Count("error"));
+        }
+
+        [Fact]
+        public void AnObserverMayLeaveFromItsOwnDisconnect()
+        {
+            Observer leaving = new Observer { LeaveOnDisconnect = true }, staying = new Observer();
+            AiBallConnection conn = Open(new AiBallEngine(), "127.0.0.1", leaving);
+            conn.AddObserver(staying);
+            conn.Disconnect();
+            Cameras.WaitFor(() => staying.Count("disconnect") == 1, 5000, "every observer told");
+            Assert.Equal(1, leaving.Count("disconnect"));
+            Assert.Equal(ConnectionStatus.Disconnected, conn.Status);
         }
 
         [Fact]
