@@ -161,6 +161,10 @@ namespace AiBall.Tests
             Ui.Run(() => new AiBallDemoForm(), (form, ui) =>
             {
                 WaitForStream(ui, form, "127.0.0.3");
+                // The camera drops once the start's display thread has ended its connect loop, as
+                // after a while of live view; one that is still looping would go on forever.
+                System.Threading.Thread display = Ui.Field<System.Threading.Thread>(form, "th");
+                ui.WaitFor(() => !display.IsAlive, 3000, "the display thread done");
                 AiBallConnection dropped = Connection;
                 _cameras[3].Stop();
                 try
