@@ -79,6 +79,12 @@ namespace AiBallAPI
 
         private AviRecord _aviRecord;
 
+        /// <summary>
+        /// Held while the recorder is stopped or written, so a stop from another thread never
+        /// closes the file under a write.
+        /// </summary>
+        private readonly object _recordLock = new object();
+
         private Uri StreamingURL
         {
 			get { return new Uri("http://" + IP + GlobalConfig.AIBALL_GET_REQUEST); }
@@ -105,8 +111,10 @@ namespace AiBallAPI
        /// <returns>True if it worked, false otherwise</returns>
         public bool StartRecording(String filename)
         {
-            // Starting again while recording is refused so the open file is not reinitialised.
-            if (_status == ConnectionStatus.Recording)
+            // Only a streaming connection records: starting again while recording is refused so the
+            // open file is not reinitialised, and before the first frame Connect and its success
+            // report still need the status as it is.
+            if (_status != ConnectionStatus.Streaming)
             {
                 return false;
             }
@@ -116,7 +124,15 @@ namespace AiBallAPI
                 _aviRecord = new AviRecord();
             }
             // The recorder instance is reused across recordings and reinitialised with each file.
-            _aviRecord.init(filename);
+            try
+            {
+                _aviRecord.init(filename);
+            }
+            catch (Exception)
+            {
+                // The file could not be created.
+                return false;
+            }
             _status = ConnectionStatus.Recording;
             return true;
         }
@@ -127,10 +143,13 @@ namespace AiBallAPI
         public void StopRecording()
         {
             // Status returns to Streaming so later frames are no longer written to the file.
-            if (_status == ConnectionStatus.Recording)
+            lock (_recordLock)
             {
-                _aviRecord.Close();
-                _status = ConnectionStatus.Streaming;
+                if (_status == ConnectionStatus.Recording)
+                {
+                    _aviRecord.Close();
+                    _status = ConnectionStatus.Streaming;
+                }
             }
         }
 
@@ -228,6 +247,10 @@ namespace AiBallAPI
                             // this is a weird type
                             markIdx = contentType.IndexOf("boundary=");
                             boundary = contentType.Substring(markIdx + 9);
+                            if (!boundary.StartsWith(StreamSplit.BOUNDARY_MARKER_PREFIX))
+                            {
+                                boundary = StreamSplit.BOUNDARY_MARKER_PREFIX + boundary;
+                            }
                             split.skipToBoundary(boundary);
                         }
                         else
@@ -345,13 +368,24 @@ namespace AiBallAPI
                 }
             }
 
-            // An exception from the recorder or any observer stops delivery of this frame to the
-            // remaining observers.
+            // An exception from any observer stops delivery of this frame to the remaining
+            // observers. A recording that can no longer be written is closed with what it holds,
+            // and the status returns to Streaming.
             try
             {
-                if (_status == ConnectionStatus.Recording)
+                lock (_recordLock)
                 {
-                    _aviRecord.getImage(img, _imgCurrentIndex);
+                    if (_status == ConnectionStatus.Recording)
+                    {
+                        try
+                        {
+                            _aviRecord.getImage(img, _imgCurrentIndex);
+                        }
+                        catch (Exception)
+                        {
+                            StopRecording();
+                        }
+                    }
                 }
                 _imgidx++;
                 foreach (IAiBallObserver o in _observers.ToArray())
@@ -367,17 +401,23 @@ namespace AiBallAPI
             catch (Exception e) { }
 
             // The snapshot is written from the worker thread with the next JPEG, replacing any
-            // existing file.
+            // existing file. One that cannot be written is dropped, and the stream goes on.
             if (_snapshotFlag)
             {
                 _snapshotFlag = false;
-                using (FileStream fs = new FileStream(_snapshotFile, FileMode.Create))
+                try
                 {
-                    using (BinaryWriter w = new BinaryWriter(fs))
+                    using (FileStream fs = new FileStream(_snapshotFile, FileMode.Create))
                     {
-                        w.Write(img);
-                        w.Close();
+                        using (BinaryWriter w = new BinaryWriter(fs))
+                        {
+                            w.Write(img);
+                            w.Close();
+                        }
                     }
+                }
+                catch (Exception)
+                {
                 }
             }
         }
@@ -391,9 +431,19 @@ namespace AiBallAPI
             // Listeners get a byte copy; the recorder receives the sbyte data.
             byte[] bytePcm = new byte[pcm.Length];
             System.Buffer.BlockCopy(pcm, 0, bytePcm, 0, pcm.Length);
-            if (_status == ConnectionStatus.Recording)
+            lock (_recordLock)
             {
-                _aviRecord.getAudio(pcm, _resetAudioBufferCount);
+                if (_status == ConnectionStatus.Recording)
+                {
+                    try
+                    {
+                        _aviRecord.getAudio(pcm, _resetAudioBufferCount);
+                    }
+                    catch (Exception)
+                    {
+                        StopRecording();
+                    }
+                }
             }
 
             try
@@ -485,7 +535,7 @@ namespace AiBallAPI
         }
 
         //// SnapShot
-        private bool _snapshotFlag;
+        private volatile bool _snapshotFlag;
         private String _snapshotFile;
 
         /// <summary>
@@ -494,8 +544,9 @@ namespace AiBallAPI
         /// </summary>
         public void SaveSnapshot(String file)
         {
-            _snapshotFlag = true;
+            // The name is set first, so the worker never sees the flag without it.
             _snapshotFile = file;
+            _snapshotFlag = true;
         }
 
         /* FIELDS */

@@ -77,36 +77,51 @@ namespace AiBallAPI
         {
             _ips.Clear();
 
+            Thread listener = new Thread(ServerListener);
             try
             {
-                Thread listener = new Thread(ServerListener);
+                // The reply port is bound before the query goes out, so no early reply is lost.
+                IPEndPoint localipep = new IPEndPoint(IPAddress.Any, GlobalConfig.AIBALL_QUERY_RESPONSE_PORT);
+                newsock = new UdpClient(localipep);
                 listener.Start();
                 var buffer = new byte[60];
                 var client = new UdpClient(GlobalConfig.AIBALL_QUERY_ADDRESS, GlobalConfig.AIBALL_QUERY_PORT);
                 buffer = Encoding.ASCII.GetBytes(GlobalConfig.AIBALL_QUERY_REQUEST_STRING);
                 client.Send(buffer, buffer.Length);
-                // Responses are accepted only while this sleep lasts; Abort and closing the socket
-                // end the listener blocked in Receive.
+                client.Close();
+                // Responses are accepted only while this sleep lasts.
                 Thread.Sleep(timeoutInMs);
-                listener.Abort();
-                newsock.Close();
 
             }
             catch (Exception ex)
             {
             }
+            finally
+            {
+                // Abort and closing the socket end the listener blocked in Receive, also after an
+                // error.
+                if (listener.IsAlive)
+                {
+                    listener.Abort();
+                }
+                if (newsock != null)
+                {
+                    newsock.Close();
+                }
+            }
+            lock (_ips)
+            {
                 return _ips.ToArray();
+            }
         }
         UdpClient newsock;
         /// <summary>
-        /// Runs until aborted; each responding address is recorded once.
+        /// Runs on the socket bound by SearchForAiBalls until aborted; each responding address is
+        /// recorded once.
         /// </summary>
         private void ServerListener()
         {
             byte[] receiveData = new byte[60];
-            IPEndPoint localipep = new IPEndPoint(IPAddress.Any, GlobalConfig.AIBALL_QUERY_RESPONSE_PORT);
-            newsock = new UdpClient(localipep);
-
             IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
 
             while (true)
@@ -129,9 +144,12 @@ namespace AiBallAPI
                     IPAddress ipadd = sender.Address;
                     String ip = ipadd.ToString();
 
-                    if (!_ips.Contains(ip))
+                    lock (_ips)
                     {
-                        _ips.Add(ip);
+                        if (!_ips.Contains(ip))
+                        {
+                            _ips.Add(ip);
+                        }
                     }
                 }
                 catch (Exception ex){}

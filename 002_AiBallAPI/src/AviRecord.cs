@@ -31,15 +31,15 @@ namespace AiBallAPI
 		private void  receiveAudio(sbyte[] audioData)
 		{
 			int i = 0;
-			// Skips the whole buffer when the index has no room for another 16-byte entry, so no
-			// chunk is written without an index entry.
-			if (avi_info.mp4.m_idxSizeWrited + 16 > avi_info.mp4.m_idxBuf.Length)
-				return ;
-			
 			int audioDataLength = audioData.Length;
 			
 			while (i < audioDataLength)
 			{
+				// Skips the rest of the buffer when the index has no room for another 16-byte
+				// entry, so no chunk is written without an index entry.
+				if (avi_info.mp4.m_idxSizeWrited + 16 > avi_info.mp4.m_idxBuf.Length)
+					return ;
+				
 				int length;
 				
 				// Full-size chunks while enough data remains. The last chunk takes the remainder.
@@ -728,12 +728,17 @@ namespace AiBallAPI
 			// Rate in frames per second from the frame count and the elapsed milliseconds between
 			// init and Close. For example, 240 frames over 30000 ms gives 8 fps.
 			double frameRateVideo = (double) (file_head.MainAVIHeader.dwTotalFrames * 1000) / (double) (this.avi_info.end_video_frame_time_stamp - this.avi_info.first_video_frame_time_stamp);
-			// The video stream's scale is 1000 (set in AviOpen), so rate/scale gives fps. For
-			// example, 8 fps is stored as 8000.
-			file_head.AVIStreamHeader1.wRate = (int) (frameRateVideo * 1000);
-			// Microseconds per frame. For example, 8 fps gives 125000.
-			double usPerFrame = 1000000 / frameRateVideo;
-			file_head.MainAVIHeader.dwMicroSecPerFrame = (int) usPerFrame;
+			// With no frame, or no time between init and Close, there is no rate and the
+			// provisional 8 fps from AviOpen stays.
+			if (frameRateVideo > 0 && !double.IsInfinity(frameRateVideo))
+			{
+				// The video stream's scale is 1000 (set in AviOpen), so rate/scale gives fps. For
+				// example, 8 fps is stored as 8000.
+				file_head.AVIStreamHeader1.wRate = (int) (frameRateVideo * 1000);
+				// Microseconds per frame. For example, 8 fps gives 125000.
+				double usPerFrame = 1000000 / frameRateVideo;
+				file_head.MainAVIHeader.dwMicroSecPerFrame = (int) usPerFrame;
+			}
 			file_head.AVIStreamHeader1.wLength = (int) (file_head.MainAVIHeader.dwTotalFrames);
 			
 			try
@@ -777,9 +782,15 @@ namespace AiBallAPI
 				this.avi_info.fd.Seek(0x2f4, System.IO.SeekOrigin.Begin);
 				Util.intToByteArray_LSB(file_head.moviListSize, buf4);
 				this.avi_info.fd.Write(buf4, 0, 4);
-				
-				// All patch-ups must happen before the stream is closed. Nothing may be written to
-				// this object after this.
+			}
+			catch (Exception e)
+			{
+			}
+			
+			// All patch-ups must happen before the stream is closed, and it is closed even when
+			// one fails. Nothing may be written to this object after this.
+			try
+			{
 				this.avi_info.fd.Close();
 			}
 			catch (Exception e)
@@ -822,16 +833,10 @@ namespace AiBallAPI
 			// The offset is captured before it is advanced, so the entry points at this chunk.
 			Util.intToByteArray_LSB(mp4.m_mp4para.dwChunkOffset, index_dwChunkOffset);
 			Util.intToByteArray_LSB(h.FrameSize, index_dwChunkLength);
-			mp4.m_mp4para.TotalFrameNumber = mp4.m_mp4para.TotalFrameNumber + 1;
-			mp4.m_NumCurrentVideo++;
-			
 			// RIFF chunks start at even offsets, so an odd-sized frame is followed by a pad byte.
 			int padded = h.FrameSize + (h.FrameSize & 1);
-			file_head.moviListSize = file_head.moviListSize + padded + 8;
-			// For example, with the offset at 4 and a 5000-byte frame, the next chunk starts at
-			// 5012, and also after a 4999-byte frame.
-			mp4.m_mp4para.dwChunkOffset = mp4.m_mp4para.dwChunkOffset + padded + 8;
 			
+			// A chunk that cannot be written goes to the caller before anything counts it.
 			try
 			{
 				this.avi_info.fd.Write(h.FourCC, 0, 4);
@@ -842,7 +847,16 @@ namespace AiBallAPI
 			}
 			catch (Exception e)
 			{
+				throw;
 			}
+			
+			mp4.m_mp4para.TotalFrameNumber = mp4.m_mp4para.TotalFrameNumber + 1;
+			mp4.m_NumCurrentVideo++;
+			
+			file_head.moviListSize = file_head.moviListSize + padded + 8;
+			// For example, with the offset at 4 and a 5000-byte frame, the next chunk starts at
+			// 5012, and also after a 4999-byte frame.
+			mp4.m_mp4para.dwChunkOffset = mp4.m_mp4para.dwChunkOffset + padded + 8;
 			
 			// 1048560 is the 1 MiB buffer minus one 16-byte entry, so the copies below stay inside
 			// m_idxBuf.
@@ -888,12 +902,8 @@ namespace AiBallAPI
 			Util.intToByteArray_LSB(0x10, index_dwFlags);
 			Util.intToByteArray_LSB(mp4.m_mp4para.dwChunkOffset, index_dwChunkOffset);
 			Util.intToByteArray_LSB(h.FrameSize, index_dwChunkLength);
-			file_head.moviListSize = file_head.moviListSize + h.FrameSize + 8;
-			mp4.m_mp4para.dwChunkOffset = mp4.m_mp4para.dwChunkOffset + h.FrameSize + 8;
-			// Bytes divided by block align gives samples. For example, 1010 bytes at 2 bytes per
-			// sample adds 505.
-			file_head.AVIStreamHeader2.wLength = file_head.AVIStreamHeader2.wLength + h.FrameSize / file_head.AVIStreamHeader2.wSampleSize;
 			
+			// A chunk that cannot be written goes to the caller before anything counts it.
 			try
 			{
 				this.avi_info.fd.Write(h.FourCC, 0, 4);
@@ -908,7 +918,14 @@ namespace AiBallAPI
 			}
 			catch (Exception e)
 			{
+				throw;
 			}
+			
+			file_head.moviListSize = file_head.moviListSize + h.FrameSize + 8;
+			mp4.m_mp4para.dwChunkOffset = mp4.m_mp4para.dwChunkOffset + h.FrameSize + 8;
+			// Bytes divided by block align gives samples. For example, 1010 bytes at 2 bytes per
+			// sample adds 505.
+			file_head.AVIStreamHeader2.wLength = file_head.AVIStreamHeader2.wLength + h.FrameSize / file_head.AVIStreamHeader2.wSampleSize;
 			
 			if (this.avi_info.mp4.m_idxSizeWrited <= 1048560)
 			{
@@ -966,12 +983,14 @@ namespace AiBallAPI
 			
 			m_filename = filename;
 			
+			// A file that cannot be created goes to the caller, and no header is written.
 			try
 			{
 				avi_info.fd = new System.IO.FileStream(m_filename, System.IO.FileMode.Create);
 			}
 			catch (Exception ex)
 			{
+				throw;
 			}
 			
 			// The audio fields must be set before AviOpen, because it copies them into the header.

@@ -108,9 +108,14 @@ namespace AiBall.Tests
         {
             Observer observer = new Observer();
             AiBallConnection conn = Open(new AiBallEngine(), "127.0.0.2", observer);
-            string file = Path.Combine(Cameras.TempDir(), "snap.jpg");
+            string dir = Cameras.TempDir(), file = Path.Combine(dir, "snap.jpg");
+            // A snapshot that cannot be written is dropped; the stream goes on.
+            conn.SaveSnapshot(Path.Combine(dir, "missing", "snap.jpg"));
+            int frames = observer.Frames.Count;
+            Cameras.WaitFor(() => observer.Frames.Count > frames + 2, 5000, "frames after a failed snapshot");
             conn.SaveSnapshot(file);
             Cameras.WaitFor(() => File.Exists(file) && new FileInfo(file).Length > 0, 5000, "snapshot written");
+            Assert.Equal(0, observer.Count("disconnect"));
             conn.Disconnect();
             byte[] jpeg = File.ReadAllBytes(file);
             Assert.DoesNotContain("boundary", System.Text.Encoding.ASCII.GetString(jpeg));
@@ -143,6 +148,35 @@ namespace AiBall.Tests
             // About 8 frames a second, so near 125000 microseconds a frame.
             Assert.InRange(avi.Int(32), 60000, 250000);
             Assert.Equal(1000000.0 / avi.Int(32), avi.Int(132) / 1000.0, 1);
+        }
+
+        [Fact]
+        public void RecordingStartsOnlyOnAStreamIntoAFileThatCanBeMade()
+        {
+            Observer observer = new Observer();
+            AiBallConnection conn = new AiBallEngine().AddAiBallConnection("127.0.0.4");
+            string dir = Cameras.TempDir();
+            Assert.False(conn.StartRecording(Path.Combine(dir, "early.avi")));
+            conn.AddObserver(observer);
+            conn.Connect();
+            Cameras.WaitFor(() => observer.Count("success") == 1, 5000, "connected after the early start");
+            Assert.False(conn.StartRecording(Path.Combine(dir, "missing", "rec.avi")));
+            Assert.Equal(ConnectionStatus.Streaming, conn.Status);
+            Assert.False(File.Exists(Path.Combine(dir, "early.avi")));
+            conn.Disconnect();
+        }
+
+        [Fact]
+        public void RecordingThatCannotBeWrittenStopsAndTheStreamGoesOn()
+        {
+            Observer observer = new Observer();
+            AiBallConnection conn = Open(new AiBallEngine(), "127.0.0.4", observer);
+            Assert.True(conn.StartRecording("/dev/full"));
+            Cameras.WaitFor(() => conn.Status == ConnectionStatus.Streaming, 5000, "recording stopped");
+            int frames = observer.Frames.Count;
+            Cameras.WaitFor(() => observer.Frames.Count > frames + 2, 5000, "frames after the failed recording");
+            Assert.Equal(0, observer.Count("disconnect"));
+            conn.Disconnect();
         }
 
         [Fact]
