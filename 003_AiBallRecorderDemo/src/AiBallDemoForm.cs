@@ -666,9 +666,14 @@ namespace AiBallRecorderDemo
 			else
 			{
 				// Each frame is expected to be a complete encoded image that Image.FromStream can
-				// decode.
+				// decode. The frame it replaces is shown no more.
 				System.Drawing.Image img = System.Drawing.Image.FromStream(new MemoryStream(aData));
+				System.Drawing.Image shown = pbAiBall.Image;
 				pbAiBall.Image = img;
+				if (shown != null)
+				{
+					shown.Dispose();
+				}
 			}
 		}
 
@@ -732,7 +737,7 @@ namespace AiBallRecorderDemo
 			_ms = new MemoryStream();
 			
 			_waveOut = new WaveOut();
-			// Init reads WaveFormat, and Play starts calling Read, which locks _ms. _ms must
+			// Init reads WaveFormat, and Play starts calling Read, which reads _ms. _ms must
 			// therefore be created before these two lines.
 			_waveOut.Init(this);
 			_waveOut.Play();
@@ -776,11 +781,14 @@ namespace AiBallRecorderDemo
 					{
 						// A drop during streaming starts ThreadForDisplay again to reconnect.
 						// Clearing IsStreaming means each drop starts only one reconnect thread,
-						// until the next Streaming status sets it again.
+						// until the next Streaming status sets it again. Like the one from Load,
+						// it runs in the background, so it does not keep the process alive
+						// after the form closes.
 						if (IsStreaming == true)
 						{
 							ts = new System.Threading.ThreadStart(ThreadForDisplay);
 							th = new System.Threading.Thread(ts);
+							th.IsBackground = true;
 							th.Start();
 							IsStreaming = false;
 						}
@@ -860,7 +868,7 @@ namespace AiBallRecorderDemo
 		/// </summary>
 		public void OnPCM(AiBallAPI.AiBallConnection conn, Byte[] pcm)
 		{
-			lock (_ms)
+			lock (_msLock)
 			{
 				_ms.Write(pcm, 0, pcm.Length);
 			}
@@ -1176,6 +1184,10 @@ namespace AiBallRecorderDemo
 
 		MemoryStream _ms;
 		/// <summary>
+		/// Guards _ms, which Read replaces, between OnPCM and Read.
+		/// </summary>
+		readonly object _msLock = new object();
+		/// <summary>
 		/// Pull side of the IWaveProvider, called by WaveOut on its own thread. It always returns
 		/// count, so playback never sees end of stream. If no more than count bytes are buffered it
 		/// hands back silence and leaves the buffer untouched. Otherwise it copies the first count
@@ -1184,7 +1196,7 @@ namespace AiBallRecorderDemo
 		/// </summary>
 		public int Read(byte[] buffer, int offset, int count)
 		{
-			lock (_ms)
+			lock (_msLock)
 			{
 				// Equal length also yields silence, so a buffer holding exactly count bytes waits
 				// for more data.
@@ -1410,19 +1422,30 @@ namespace AiBallRecorderDemo
 		public void ThreadForDisplay()
 		{
 			_initialConnection = true;
+			// The address box and the picture belong to the window's thread. Once the window is
+			// gone there is nothing left to display.
+			string infraIP;
+			try
+			{
+				infraIP = (string)Invoke(new Func<string>(() => INFRAIP.Text));
+			}
+			catch (Exception)
+			{
+				return;
+			}
 			// If the previous connection used the same address, it is torn down and unobserved
 			// first, so the engine does not hold two connections to one IP.
-			if (tmpconnection == INFRAIP.Text || tmpconnection == AdHocAddress)
+			if (tmpconnection == infraIP || tmpconnection == AdHocAddress)
 			{
 				_conn.Disconnect();
 				_engine.RemoveAiBallConnection(_conn.IP);
 				_conn.RemoveObserver(this);
-				pbAiBall.Image = null;
+				BeginInvoke(new MethodInvoker(() => pbAiBall.Image = null));
 			}
 			if (mode == "INFRA")
 			{
-				_conn = _engine.AddAiBallConnection(INFRAIP.Text);
-				tmpconnection = INFRAIP.Text;
+				_conn = _engine.AddAiBallConnection(infraIP);
+				tmpconnection = infraIP;
 			}
 			else
 			{
@@ -1465,13 +1488,14 @@ namespace AiBallRecorderDemo
 			
 			StringBuilder PathGetVal = new StringBuilder(255);
 
-			// "0" is returned when the PATH key is absent.
+			// "0" is returned when the PATH key is absent. Then, as when it is empty, the file goes
+			// to the Videos folder that a first start offers as PATH.
 			GetPrivateProfileString("PREFERENCE", "PATH", "0", PathGetVal, 256, ConfigFilePath);
 
 			string tmp2;
 			tmp2 = PathGetVal.ToString();
 
-			if (tmp2.Length > 0)
+			if (tmp2.Length > 0 && tmp2 != "0")
 			{
 				DateTime myDateTime = DateTime.Now;
 				int year = myDateTime.Year;
@@ -1509,7 +1533,7 @@ namespace AiBallRecorderDemo
 				string secondtmp = second < 10 ? "0" + second.ToString() : second.ToString();
 
 				string filename2 = year.ToString() + monthtmp + daytmp + "_" + hourtmp + minutetmp + secondtmp + ".avi";
-				_conn.StartRecording((PathGetVal.ToString() + "\\" + filename2));
+				_conn.StartRecording((System.Environment.GetFolderPath(Environment.SpecialFolder.MyVideos) + "\\" + filename2));
 			}
 
 			System.Threading.Thread.EndThreadAffinity();
@@ -1680,7 +1704,7 @@ namespace AiBallRecorderDemo
 				webBrowser1.Navigate(navpath);
 
 			}
-			else if (btnStartRecording.Text == "Stop Recording")
+			else if (btnRecord.Text == "Stop")
 			{
 				_conn.StopRecording();
 				_conn.Disconnect();

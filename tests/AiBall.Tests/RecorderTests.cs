@@ -117,14 +117,18 @@ namespace AiBall.Tests
                 Assert.Equal(PlaybackState.Playing, Ui.Field<WaveOut>(form, "_waveOut").PlaybackState);
                 ui.WaitFor(() => Ui.Field<MemoryStream>(form, "_ms").Length > 0, 3000, "sound queued for WaveOut");
                 Assert.Empty(ui.Messages);
-            });
+            }, threadChecks: true);
         }
 
-        [Fact]
-        public void RecordButtonRecordsAWholeAvi()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void RecordButtonRecordsAWholeAvi(bool noFolderSet)
         {
             string folder = Cameras.TempDir();
-            Settings("INFRA", "127.0.0.5", folder);
+            // With no folder set, the recording goes to the Videos folder.
+            Environment.SetEnvironmentVariable("XDG_VIDEOS_DIR", noFolderSet ? folder : null);
+            Settings("INFRA", "127.0.0.5", noFolderSet ? "" : folder);
             Ui.Run(() => new AiBallDemoForm(), (form, ui) =>
             {
                 WaitForStream(ui, form, "127.0.0.5");
@@ -134,6 +138,7 @@ namespace AiBall.Tests
                 ui.Click("vistaButton1");
                 Assert.Equal(ConnectionStatus.Streaming, Connection.Status);
             });
+            Environment.SetEnvironmentVariable("XDG_VIDEOS_DIR", null);
             string file = Directory.GetFiles(folder).Single();
             Assert.Matches(new Regex(@"^\d{8}_\d{6}\.avi$"), Path.GetFileName(file));
             DateTime stamp = DateTime.ParseExact(Path.GetFileNameWithoutExtension(file), "yyyyMMdd_HHmmss", null);

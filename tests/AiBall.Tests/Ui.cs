@@ -21,8 +21,14 @@ namespace AiBall.Tests
         readonly HashSet<Form> _handled = new HashSet<Form>();
         Form _form;
 
-        public static void Run<T>(Func<T> create, Action<T, Ui> script) where T : Form
+        /// <summary>
+        /// With threadChecks a control touched from another thread throws, as on Windows under a
+        /// debugger. Mono's message box on a worker thread touches the other windows too, so a run
+        /// that shows one goes without.
+        /// </summary>
+        public static void Run<T>(Func<T> create, Action<T, Ui> script, bool threadChecks = false) where T : Form
         {
+            Control.CheckForIllegalCrossThreadCalls = threadChecks;
             Exception error = null;
             Thread thread = new Thread(() =>
             {
@@ -52,6 +58,7 @@ namespace AiBall.Tests
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             thread.Join();
+            Control.CheckForIllegalCrossThreadCalls = false;
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         }
 
