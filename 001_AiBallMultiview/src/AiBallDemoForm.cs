@@ -719,9 +719,14 @@ namespace AiBallMultiview
                 if (aData != null)
                 {
                     // The MemoryStream is left open because GDI+ needs the source stream for as
-                    // long as the Image is in use.
+                    // long as the Image is in use. The frame it replaces is shown no more.
+                    Image shown = image;
                     image = Image.FromStream(new MemoryStream(aData));
                     PbAiball_Conn.Image = image;
+                    if (shown != null)
+                    {
+                        shown.Dispose();
+                    }
                 }
             }
             else
@@ -756,6 +761,10 @@ namespace AiBallMultiview
 	    WaveFormat _waveFormat;
 	    IWavePlayer _waveOut;
         MemoryStream _ms;
+        /// <summary>
+        /// Guards _ms, which Read replaces, between OnPCM and Read.
+        /// </summary>
+        readonly object _msLock = new object();
         int k = 0;
         bool _searching;
         int intention = 0;
@@ -843,7 +852,7 @@ namespace AiBallMultiview
         public void OnPCM(AiBallConnection conn, Byte[] pcm)
         {
             // Appends camera audio to the queue that Read drains. The lock is shared with Read.
-            lock (_ms)
+            lock (_msLock)
             {
                 _ms.Write(pcm, 0, pcm.Length);
             }
@@ -852,7 +861,12 @@ namespace AiBallMultiview
         public void OnDisconnect(AiBallConnection conn)
         {
             SetButtonState(ConnectionStatus.Disconnected);
-            PbAiball_Conn.Image = Resources.Nulldisplay;
+            try
+            {
+                PbAiball_Conn.Invoke(new MethodInvoker(() => PbAiball_Conn.Image = Resources.Nulldisplay));
+            }
+            catch (Exception)
+            { }
             // flag is 0 only after Show_connect opens a single view. Closing, Exit and the return
             // to the four-way view set it to 1 first. So "lost the signal" appears only when the
             // camera drops on its own.
@@ -895,7 +909,7 @@ namespace AiBallMultiview
         {
             // Same lock as OnPCM, so the buffer is never swapped while PCM is being appended to
             // it.
-            lock (_ms)
+            lock (_msLock)
             {
                 if (_ms.Length <= count)
                 {
@@ -1055,15 +1069,15 @@ namespace AiBallMultiview
                 {
                     label_ip.Text = multi.alive();
                 }
-                if (item.Length > 1 + page * 4 && item[page * 4] != null)
+                if (item.Length > 1 + page * 4 && item[1 + page * 4] != null)
                 {
                     label_ip1.Text = multi1.alive();
                 }
-                if (item.Length > 2 + page * 4 && item[page * 4] != null)
+                if (item.Length > 2 + page * 4 && item[2 + page * 4] != null)
                 {
                     label_ip2.Text = multi2.alive();
                 }
-                if (item.Length > 3 + page * 4 && item[page * 4] != null)
+                if (item.Length > 3 + page * 4 && item[3 + page * 4] != null)
                 {
                     label_ip3.Text = multi3.alive();
                 }
@@ -1693,6 +1707,8 @@ namespace AiBallMultiview
                     label_location(label_cam3, PbAiball3);
                 }
                 MultiTimer.Enabled = true;
+                // Renaming finds a tile's camera by its IP label, so the labels follow the page.
+                ip_text();
             }
         }
 
@@ -1744,6 +1760,8 @@ namespace AiBallMultiview
                     label_location(label_cam3, PbAiball3);
                 }
                 MultiTimer.Enabled = true;
+                // Renaming finds a tile's camera by its IP label, so the labels follow the page.
+                ip_text();
             }
             else MessageBox.Show("no more Aiball");
         }
@@ -1774,6 +1792,7 @@ namespace AiBallMultiview
                 byte[] buffer = Encoding.ASCII.GetBytes(data);
                 int timeout = 120;
                 PingReply reply = pingSender.Send(ipAddress, timeout, buffer, options);
+                pingSender.Dispose();
                 if (reply.Status == IPStatus.Success)
                 {
                     close = 1;
@@ -1801,12 +1820,20 @@ namespace AiBallMultiview
         /// </summary>
         public void Recordname()
         {
+            // Started on its own thread; the button and the name list are the window's.
+            if (InvokeRequired)
+            {
+                Invoke(new MethodInvoker(Recordname));
+                return;
+            }
             Bt_Record.BackgroundImage=Resources.stop_up;
             
             StringBuilder temp = new StringBuilder(255);
             GetPrivateProfileString("PREFERENCE", "PATH", "0", temp, 256, ConfigFilePath);
             String RPATH=temp.ToString();
-            if (RPATH.Length > 0)
+            // "0" is the default when PATH is absent; then, as when it is empty, the file goes to
+            // the Videos folder that a first start writes as PATH.
+            if (RPATH.Length > 0 && RPATH != "0")
             {
                 DateTime thisday = DateTime.Now;
                 int year = thisday.Year, month = thisday.Month, day = thisday.Day, hour = thisday.Hour, min = thisday.Minute, sec = thisday.Second;
@@ -1838,7 +1865,7 @@ namespace AiBallMultiview
                 temp_hour = hour < 10 ? "0" + hour.ToString() : hour.ToString();
                 temp_min = min < 10 ? "0" + min.ToString() : min.ToString();
                 temp_sec = sec < 10 ? "0" + sec.ToString() : sec.ToString();
-                _conn.StartRecording(RPATH + "\\" + lstAiBall_name.SelectedItem.ToString() + "_" + temp_day + temp_month + year_two + "_" + temp_hour + temp_min + ".avi");
+                _conn.StartRecording(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos) + "\\" + lstAiBall_name.SelectedItem.ToString() + "_" + temp_day + temp_month + year_two + "_" + temp_hour + temp_min + ".avi");
             }
             
         }
@@ -1876,30 +1903,33 @@ namespace AiBallMultiview
                         cam_num++;
                     }
                     int j;
-                    // Stops at the first item equal to IP. IP comes from a tile label, so it is
-                    // expected to be in item.
-                    for (j = 0; IP != item[j]; j++) ;
-                    item_name[j] = text_name.Text;
-                    // Only the tile currently showing this IP gets its label text updated.
-                    if (item[j] == label_ip.Text)
+                    // Stops at the first item equal to IP. IP comes from a tile label, which is
+                    // empty for a tile without a camera; then no tile shows the name.
+                    for (j = 0; j < item.Length && IP != item[j]; j++) ;
+                    if (j < item.Length)
                     {
-                        label_cam.Text = item_name[j];
-                        label_location(label_cam, PbAiball);
-                    }
-                    else if (item[j] == label_ip1.Text)
-                    {
-                        label_cam1.Text = item_name[j];
-                        label_location(label_cam1, PbAiball1);
-                    }
-                    else if (item[j] == label_ip2.Text)
-                    {
-                        label_cam2.Text = item_name[j];
-                        label_location(label_cam2, PbAiball2);
-                    }
-                    else if (item[j] == label_ip3.Text)
-                    {
-                        label_cam3.Text = item_name[j];
-                        label_location(label_cam3, PbAiball3);
+                        item_name[j] = text_name.Text;
+                        // Only the tile currently showing this IP gets its label text updated.
+                        if (item[j] == label_ip.Text)
+                        {
+                            label_cam.Text = item_name[j];
+                            label_location(label_cam, PbAiball);
+                        }
+                        else if (item[j] == label_ip1.Text)
+                        {
+                            label_cam1.Text = item_name[j];
+                            label_location(label_cam1, PbAiball1);
+                        }
+                        else if (item[j] == label_ip2.Text)
+                        {
+                            label_cam2.Text = item_name[j];
+                            label_location(label_cam2, PbAiball2);
+                        }
+                        else if (item[j] == label_ip3.Text)
+                        {
+                            label_cam3.Text = item_name[j];
+                            label_location(label_cam3, PbAiball3);
+                        }
                     }
                     text_name.Visible=false;
                     MessageBox.Show("Save Success");

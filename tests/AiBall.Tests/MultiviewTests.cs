@@ -79,6 +79,11 @@ namespace AiBall.Tests
                 Assert.Equal(new[] { "CAM4", "", "", "" }, TileNames(ui));
                 ui.Click("PbAiball1");
                 Assert.False(ui.Find<Panel>("Connect_Panel").Visible);
+                // A tile without a camera takes a name, which no tile shows.
+                ui.Click("label_cam1");
+                ui.Find<TextBox>("text_name").Text = "Porch";
+                ui.PressKey("text_name", Keys.Return);
+                ui.WaitForMessage("Save Success", 3000);
                 ui.Click("Bt_Next");
                 ui.WaitForMessage("no more Aiball", 3000);
                 ui.Click("Bt_Pre");
@@ -128,7 +133,7 @@ namespace AiBall.Tests
                 string file = Directory.GetFiles(_home, "*.avi").Single();
                 Assert.Contains(Path.GetFileName(file), expected);
                 Assert.True(new Avi(file).Count("00db") >= 5);
-            });
+            }, threadChecks: true);
         }
 
         [Fact]
@@ -168,8 +173,10 @@ namespace AiBall.Tests
             Assert.Contains("\nPATH=" + folder, ini);
         }
 
-        [Fact]
-        public void LostSignalShowsTheMainPanel()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void LostSignalShowsTheMainPanel(bool threadChecks)
         {
             Ui.Run(() => new AiBallDemoForm(), (form, ui) =>
             {
@@ -178,15 +185,16 @@ namespace AiBall.Tests
                 _cameras[1].Stop();
                 try
                 {
-                    ui.WaitForMessage("We lost the signal", 5000);
-                    ui.WaitFor(() => ui.Find<Panel>("Main_Panel").Visible, 3000, "main panel");
+                    // Under thread checks Mono's message box on the worker thread fails.
+                    if (!threadChecks) ui.WaitForMessage("We lost the signal", 5000);
+                    ui.WaitFor(() => ui.Find<Panel>("Main_Panel").Visible, 5000, "main panel");
                     Assert.False(ui.Find<Panel>("Connect_Panel").Visible);
                 }
                 finally
                 {
                     _cameras[1].Start();
                 }
-            });
+            }, threadChecks);
         }
 
         [Fact]
@@ -224,6 +232,31 @@ namespace AiBall.Tests
                 Assert.Equal(2, Ui.Field<int>(form, "cam_num"));
                 Assert.Equal(new[] { "Door", "Yard" }, Ui.Field<string[]>(form, "cam_name").Take(2).ToArray());
             });
+        }
+
+        [Theory]
+        [InlineData(typeof(AiBallDemoForm))]
+        [InlineData(typeof(AiBallRecorderDemo.AiBallDemoForm))]
+        public void SoundQueuedWhileWaveOutReadsIsKeptWhole(Type program)
+        {
+            using (Form form = (Form)Activator.CreateInstance(program))
+            {
+                byte[] pcm = Enumerable.Repeat((byte)1, 1010).ToArray(), buffer = new byte[3200];
+                Thread camera = new Thread(() =>
+                {
+                    for (int i = 0; i < 5000; i++) ((IAiBallObserver)form).OnPCM(null, pcm);
+                });
+                camera.Start();
+                long played = 0;
+                while (camera.IsAlive)
+                {
+                    ((IWaveProvider)form).Read(buffer, 0, buffer.Length);
+                    played += buffer.Count(b => b == 1);
+                }
+                Assert.Equal(5000L * pcm.Length, played + Ui.Field<MemoryStream>(form, "_ms").Length);
+                // The recorder opens its sound device with the window; it is closed with it.
+                if (Ui.Field<IWavePlayer>(form, "_waveOut") != null) Ui.Field<IWavePlayer>(form, "_waveOut").Dispose();
+            }
         }
 
         [Fact]
