@@ -53,7 +53,7 @@ namespace AiBallAPI
 					length = audioDataLength - i;
 				}
 				
-				this.AviWriteAudio(StaticExtension.SubArray<sbyte>(audioData, i, length), length);
+				this.AviWriteAudio(audioData.SubArray(i, length), length);
 				i += length;
 			}
 		}
@@ -160,10 +160,10 @@ namespace AiBallAPI
 			try
 			{
 				//**** RIFF ****
-				file_head.ccRIFF[0] = (byte) (0x52);
-				file_head.ccRIFF[1] = (byte) (0x49);
-				file_head.ccRIFF[2] = (byte) (0x46);
-				file_head.ccRIFF[3] = (byte) (0x46);
+				file_head.ccRIFF[0] = 0x52;
+				file_head.ccRIFF[1] = 0x49;
+				file_head.ccRIFF[2] = 0x46;
+				file_head.ccRIFF[3] = 0x46;
 				
 				this.avi_info.fd.Write(file_head.ccRIFF, 0, 4);
 				
@@ -172,18 +172,18 @@ namespace AiBallAPI
 				this.avi_info.fd.Write(file_head.avisize, 0, 4);
 				
 				//**** AVI ****
-				file_head.ccAVI[0] = (byte) (0x41);
-				file_head.ccAVI[1] = (byte) (0x56);
-				file_head.ccAVI[2] = (byte) (0x49);
-				file_head.ccAVI[3] = (byte) (0x20);
+				file_head.ccAVI[0] = 0x41;
+				file_head.ccAVI[1] = 0x56;
+				file_head.ccAVI[2] = 0x49;
+				file_head.ccAVI[3] = 0x20;
 				
 				this.avi_info.fd.Write(file_head.ccAVI, 0, 4);
 				
 				//**** LIST ****
-				file_head.ccLIST1[0] = (byte) (0x4c);
-				file_head.ccLIST1[1] = (byte) (0x49);
-				file_head.ccLIST1[2] = (byte) (0x53);
-				file_head.ccLIST1[3] = (byte) (0x54);
+				file_head.ccLIST1[0] = 0x4c;
+				file_head.ccLIST1[1] = 0x49;
+				file_head.ccLIST1[2] = 0x53;
+				file_head.ccLIST1[3] = 0x54;
 				
 				this.avi_info.fd.Write(file_head.ccLIST1, 0, 4);
 				
@@ -204,17 +204,17 @@ namespace AiBallAPI
 			try
 			{
 				//****avi file main header
-				file_head.cchdrl[0] = (byte) (0x68);
-				file_head.cchdrl[1] = (byte) (0x64);
-				file_head.cchdrl[2] = (byte) (0x72);
-				file_head.cchdrl[3] = (byte) (0x6c);
+				file_head.cchdrl[0] = 0x68;
+				file_head.cchdrl[1] = 0x64;
+				file_head.cchdrl[2] = 0x72;
+				file_head.cchdrl[3] = 0x6c;
 				
 				this.avi_info.fd.Write(file_head.cchdrl, 0, 4);
 				
-				file_head.ccavih[0] = (byte) (0x61);
-				file_head.ccavih[1] = (byte) (0x76);
-				file_head.ccavih[2] = (byte) (0x69);
-				file_head.ccavih[3] = (byte) (0x68);
+				file_head.ccavih[0] = 0x61;
+				file_head.ccavih[1] = 0x76;
+				file_head.ccavih[2] = 0x69;
+				file_head.ccavih[3] = 0x68;
 				
 				this.avi_info.fd.Write(file_head.ccavih, 0, 4);
 				
@@ -286,10 +286,10 @@ namespace AiBallAPI
 			try
 			{
 				//video stream 1
-				file_head.ccLIST2[0] = (byte) (0x4c);
-				file_head.ccLIST2[1] = (byte) (0x49);
-				file_head.ccLIST2[2] = (byte) (0x53);
-				file_head.ccLIST2[3] = (byte) (0x54);
+				file_head.ccLIST2[0] = 0x4c;
+				file_head.ccLIST2[1] = 0x49;
+				file_head.ccLIST2[2] = 0x53;
+				file_head.ccLIST2[3] = 0x54;
 				this.avi_info.fd.Write(file_head.ccLIST2, 0, 4);
 				
 				// Size of the video strl list: strl tag, strh (8+56), and strf (8+40), giving
@@ -297,34 +297,34 @@ namespace AiBallAPI
 				Util.intToByteArray_LSB(0x74, file_head.List2Size);
 				this.avi_info.fd.Write(file_head.List2Size, 0, 4);
 				
-				file_head.ccstrl1[0] = (byte) (0x73);
-				file_head.ccstrl1[1] = (byte) (0x74);
-				file_head.ccstrl1[2] = (byte) (0x72);
-				file_head.ccstrl1[3] = (byte) (0x6c);
+				file_head.ccstrl1[0] = 0x73;
+				file_head.ccstrl1[1] = 0x74;
+				file_head.ccstrl1[2] = 0x72;
+				file_head.ccstrl1[3] = 0x6c;
 				this.avi_info.fd.Write(file_head.ccstrl1, 0, 4);
 				
-				file_head.ccstrh1[0] = (byte) (0x73);
-				file_head.ccstrh1[1] = (byte) (0x74);
-				file_head.ccstrh1[2] = (byte) (0x72);
-				file_head.ccstrh1[3] = (byte) (0x68);
+				file_head.ccstrh1[0] = 0x73;
+				file_head.ccstrh1[1] = 0x74;
+				file_head.ccstrh1[2] = 0x72;
+				file_head.ccstrh1[3] = 0x68;
 				this.avi_info.fd.Write(file_head.ccstrh1, 0, 4);
 				
 				Util.intToByteArray_LSB(56, file_head.AVIStreamHeader1Size);
 				this.avi_info.fd.Write(file_head.AVIStreamHeader1Size, 0, 4);
 				
-				file_head.AVIStreamHeader1.ccType[0] = (byte) (0x76);
-				file_head.AVIStreamHeader1.ccType[1] = (byte) (0x69);
-				file_head.AVIStreamHeader1.ccType[2] = (byte) (0x64);
-				file_head.AVIStreamHeader1.ccType[3] = (byte) (0x73);
+				file_head.AVIStreamHeader1.ccType[0] = 0x76;
+				file_head.AVIStreamHeader1.ccType[1] = 0x69;
+				file_head.AVIStreamHeader1.ccType[2] = 0x64;
+				file_head.AVIStreamHeader1.ccType[3] = 0x73;
 				this.avi_info.fd.Write(file_head.AVIStreamHeader1.ccType, 0, 4);
 				
 				//***** Handler of video stream is MJPG
 				//MJPG : media Jpeg      MPEG:MPEG4	
 				
-				file_head.AVIStreamHeader1.ccHandler[0] = (byte) (0x4D);
-				file_head.AVIStreamHeader1.ccHandler[1] = (byte) (0x4A);
-				file_head.AVIStreamHeader1.ccHandler[2] = (byte) (0x50);
-				file_head.AVIStreamHeader1.ccHandler[3] = (byte) (0x47);
+				file_head.AVIStreamHeader1.ccHandler[0] = 0x4D;
+				file_head.AVIStreamHeader1.ccHandler[1] = 0x4A;
+				file_head.AVIStreamHeader1.ccHandler[2] = 0x50;
+				file_head.AVIStreamHeader1.ccHandler[3] = 0x47;
 				this.avi_info.fd.Write(file_head.AVIStreamHeader1.ccHandler, 0, 4);
 				
 				file_head.AVIStreamHeader1.wFlags = 0x00000100;
@@ -386,10 +386,10 @@ namespace AiBallAPI
 			
 			try
 			{
-				file_head.ccstrf1[0] = (byte) (0x73);
-				file_head.ccstrf1[1] = (byte) (0x74);
-				file_head.ccstrf1[2] = (byte) (0x72);
-				file_head.ccstrf1[3] = (byte) (0x66);
+				file_head.ccstrf1[0] = 0x73;
+				file_head.ccstrf1[1] = 0x74;
+				file_head.ccstrf1[2] = 0x72;
+				file_head.ccstrf1[3] = 0x66;
 				this.avi_info.fd.Write(file_head.ccstrf1, 0, 4);
 				
 				// 40 bytes, matching the ten 4-byte fields written in the block below.
@@ -416,10 +416,10 @@ namespace AiBallAPI
 					Util.intToByteArray_LSB(file_head.AVIStreamFormat.Flags, buf4);
 					this.avi_info.fd.Write(buf4, 0, 4);
 					
-					file_head.AVIStreamFormat.DXTag[0] = (byte) (0x4D);
-					file_head.AVIStreamFormat.DXTag[1] = (byte) (0x4A);
-					file_head.AVIStreamFormat.DXTag[2] = (byte) (0x50);
-					file_head.AVIStreamFormat.DXTag[3] = (byte) (0x47);
+					file_head.AVIStreamFormat.DXTag[0] = 0x4D;
+					file_head.AVIStreamFormat.DXTag[1] = 0x4A;
+					file_head.AVIStreamFormat.DXTag[2] = 0x50;
+					file_head.AVIStreamFormat.DXTag[3] = 0x47;
 					this.avi_info.fd.Write(file_head.AVIStreamFormat.DXTag, 0, 4);
 					
 					file_head.AVIStreamFormat.unknown = 0x000fd200;
@@ -445,10 +445,10 @@ namespace AiBallAPI
 			
 			try
 			{
-				file_head.ccJUNK1[0] = (byte) (0x4A);
-				file_head.ccJUNK1[1] = (byte) (0x55);
-				file_head.ccJUNK1[2] = (byte) (0x4E);
-				file_head.ccJUNK1[3] = (byte) (0x4B);
+				file_head.ccJUNK1[0] = 0x4A;
+				file_head.ccJUNK1[1] = 0x55;
+				file_head.ccJUNK1[2] = 0x4E;
+				file_head.ccJUNK1[3] = 0x4B;
 				this.avi_info.fd.Write(file_head.ccJUNK1, 0, 4);
 				
 				// The JUNK chunks are padding that keeps later fields at the fixed offsets
@@ -457,10 +457,10 @@ namespace AiBallAPI
 				this.avi_info.fd.Write(file_head.JUNK1Size, 0, 4);
 				this.avi_info.fd.Write(file_head.cJUNK1, 0, 128);
 				
-				file_head.ccLIST3[0] = (byte) (0x4C);
-				file_head.ccLIST3[1] = (byte) (0x49);
-				file_head.ccLIST3[2] = (byte) (0x53);
-				file_head.ccLIST3[3] = (byte) (0x54);
+				file_head.ccLIST3[0] = 0x4C;
+				file_head.ccLIST3[1] = 0x49;
+				file_head.ccLIST3[2] = 0x53;
+				file_head.ccLIST3[3] = 0x54;
 				this.avi_info.fd.Write(file_head.ccLIST3, 0, 4);
 				
 				// Size of the audio strl list. It must stay consistent with the strh and strf data
@@ -468,25 +468,25 @@ namespace AiBallAPI
 				Util.intToByteArray_LSB(260, file_head.List3Size);
 				this.avi_info.fd.Write(file_head.List3Size, 0, 4);
 				
-				file_head.ccstrl2[0] = (byte) (0x73);
-				file_head.ccstrl2[1] = (byte) (0x74);
-				file_head.ccstrl2[2] = (byte) (0x72);
-				file_head.ccstrl2[3] = (byte) (0x6c);
+				file_head.ccstrl2[0] = 0x73;
+				file_head.ccstrl2[1] = 0x74;
+				file_head.ccstrl2[2] = 0x72;
+				file_head.ccstrl2[3] = 0x6c;
 				this.avi_info.fd.Write(file_head.ccstrl2, 0, 4);
 				
-				file_head.ccstrh2[0] = (byte) (0x73);
-				file_head.ccstrh2[1] = (byte) (0x74);
-				file_head.ccstrh2[2] = (byte) (0x72);
-				file_head.ccstrh2[3] = (byte) (0x68);
+				file_head.ccstrh2[0] = 0x73;
+				file_head.ccstrh2[1] = 0x74;
+				file_head.ccstrh2[2] = 0x72;
+				file_head.ccstrh2[3] = 0x68;
 				this.avi_info.fd.Write(file_head.ccstrh2, 0, 4);
 				
 				Util.intToByteArray_LSB(56, file_head.AVIStreamHeader2Size);
 				this.avi_info.fd.Write(file_head.AVIStreamHeader2Size, 0, 4);
 				
-				file_head.AVIStreamHeader2.ccType[0] = (byte) (0x61);
-				file_head.AVIStreamHeader2.ccType[1] = (byte) (0x75);
-				file_head.AVIStreamHeader2.ccType[2] = (byte) (0x64);
-				file_head.AVIStreamHeader2.ccType[3] = (byte) (0x73);
+				file_head.AVIStreamHeader2.ccType[0] = 0x61;
+				file_head.AVIStreamHeader2.ccType[1] = 0x75;
+				file_head.AVIStreamHeader2.ccType[2] = 0x64;
+				file_head.AVIStreamHeader2.ccType[3] = 0x73;
 				this.avi_info.fd.Write(file_head.AVIStreamHeader2.ccType, 0, 4);
 				
 				this.avi_info.fd.Write(file_head.AVIStreamHeader2.ccHandler, 0, 4);
@@ -524,7 +524,7 @@ namespace AiBallAPI
 				file_head.AVIStreamHeader2.wSuggestedBufferSize = 1024;
 				Util.intToByteArray_LSB(1010, buf4);
 				this.avi_info.fd.Write(buf4, 0, 4);
-				file_head.AVIStreamHeader2.wQuality = (int) (2000);
+				file_head.AVIStreamHeader2.wQuality = 2000;
 				Util.intToByteArray_LSB(file_head.AVIStreamHeader2.wQuality, buf4);
 				this.avi_info.fd.Write(buf4, 0, 4);
 				// Sample size equals the block align, so audio length is counted in whole sample
@@ -548,10 +548,10 @@ namespace AiBallAPI
 			
 			try
 			{
-				file_head.ccstrf2[0] = (byte) (0x73);
-				file_head.ccstrf2[1] = (byte) (0x74);
-				file_head.ccstrf2[2] = (byte) (0x72);
-				file_head.ccstrf2[3] = (byte) (0x66);
+				file_head.ccstrf2[0] = 0x73;
+				file_head.ccstrf2[1] = 0x74;
+				file_head.ccstrf2[2] = 0x72;
+				file_head.ccstrf2[3] = 0x66;
 				this.avi_info.fd.Write(file_head.ccstrf2, 0, 4);
 				
 				// 0x32 (50) bytes: 18 for the WAVEFORMATEX part, 2 for samples-per-block, 2 for
@@ -619,10 +619,10 @@ namespace AiBallAPI
 			
 			try
 			{
-				file_head.ccJUNK2[0] = (byte) (0x4A);
-				file_head.ccJUNK2[1] = (byte) (0x55);
-				file_head.ccJUNK2[2] = (byte) (0x4E);
-				file_head.ccJUNK2[3] = (byte) (0x4B);
+				file_head.ccJUNK2[0] = 0x4A;
+				file_head.ccJUNK2[1] = 0x55;
+				file_head.ccJUNK2[2] = 0x4E;
+				file_head.ccJUNK2[3] = 0x4B;
 				this.avi_info.fd.Write(file_head.ccJUNK2, 0, 4);
 				
 				Util.intToByteArray_LSB(126, file_head.JUNK2Size);
@@ -631,20 +631,20 @@ namespace AiBallAPI
 				// declared.
 				this.avi_info.fd.Write(file_head.cJUNK2, 0, 126);
 				
-				file_head.ccJUNK3[0] = (byte) (0x4A);
-				file_head.ccJUNK3[1] = (byte) (0x55);
-				file_head.ccJUNK3[2] = (byte) (0x4E);
-				file_head.ccJUNK3[3] = (byte) (0x4B);
+				file_head.ccJUNK3[0] = 0x4A;
+				file_head.ccJUNK3[1] = 0x55;
+				file_head.ccJUNK3[2] = 0x4E;
+				file_head.ccJUNK3[3] = 0x4B;
 				this.avi_info.fd.Write(file_head.ccJUNK3, 0, 4);
 				
 				Util.intToByteArray_LSB(128, file_head.JUNK3Size);
 				this.avi_info.fd.Write(file_head.JUNK3Size, 0, 4);
 				this.avi_info.fd.Write(file_head.cJUNK3, 0, 128);
 				
-				file_head.ccLISTMOVI[0] = (byte) (0x4C);
-				file_head.ccLISTMOVI[1] = (byte) (0x49);
-				file_head.ccLISTMOVI[2] = (byte) (0x53);
-				file_head.ccLISTMOVI[3] = (byte) (0x54);
+				file_head.ccLISTMOVI[0] = 0x4C;
+				file_head.ccLISTMOVI[1] = 0x49;
+				file_head.ccLISTMOVI[2] = 0x53;
+				file_head.ccLISTMOVI[3] = 0x54;
 				this.avi_info.fd.Write(file_head.ccLISTMOVI, 0, 4);
 				
 				// Written as 0 for now. The final size is patched at offset 0x2f4 on close.
@@ -653,10 +653,10 @@ namespace AiBallAPI
 				Util.intToByteArray_LSB(file_head.moviListSize, file_head.FccmoviListSize);
 				this.avi_info.fd.Write(file_head.FccmoviListSize, 0, 4);
 				
-				file_head.ccmovi[0] = (byte) (0x6D);
-				file_head.ccmovi[1] = (byte) (0x6F);
-				file_head.ccmovi[2] = (byte) (0x76);
-				file_head.ccmovi[3] = (byte) (0x69);
+				file_head.ccmovi[0] = 0x6D;
+				file_head.ccmovi[1] = 0x6F;
+				file_head.ccmovi[2] = 0x76;
+				file_head.ccmovi[3] = 0x69;
 				this.avi_info.fd.Write(file_head.ccmovi, 0, 4);
 				
 				// The index is empty at the start of every recording.
@@ -696,10 +696,10 @@ namespace AiBallAPI
 			
 			// The index chunk is appended after the last movi chunk. The file must not receive
 			// more chunks once AviClose has run.
-			h.FourCC[0] = (byte) (0x69);
-			h.FourCC[1] = (byte) (0x64);
-			h.FourCC[2] = (byte) (0x78);
-			h.FourCC[3] = (byte) (0x31);
+			h.FourCC[0] = 0x69;
+			h.FourCC[1] = 0x64;
+			h.FourCC[2] = 0x78;
+			h.FourCC[3] = 0x31;
 			// Each index entry is 16 bytes, so this is 16 times the number of chunks written.
 			h.FrameSize = this.avi_info.mp4.m_idxSizeWrited;
 			
@@ -739,7 +739,7 @@ namespace AiBallAPI
 				double usPerFrame = 1000000 / frameRateVideo;
 				file_head.MainAVIHeader.dwMicroSecPerFrame = (int) usPerFrame;
 			}
-			file_head.AVIStreamHeader1.wLength = (int) (file_head.MainAVIHeader.dwTotalFrames);
+			file_head.AVIStreamHeader1.wLength = file_head.MainAVIHeader.dwTotalFrames;
 			
 			try
 			{
@@ -808,7 +808,7 @@ namespace AiBallAPI
 		/// Appends one video chunk and its index entry. The offset and movi size advance by the
 		/// chunk size, padded to even, plus its 8-byte header; the frame count by one.
 		/// </summary>
-		public void  AviWriteVideo(byte[] abyte0, int i)
+		public void  AviWriteVideo(byte[] data, int length)
 		{
 			AviRecord.MP4 mp4 = this.avi_info.mp4;
 			AviRecord.AVI_FILE_HEADER file_head;
@@ -820,15 +820,15 @@ namespace AiBallAPI
 			byte[] index_dwChunkOffset = new byte[4];
 			byte[] index_dwChunkLength = new byte[4];
 			
-			h.FourCC[0] = (byte) (0x30);
-			h.FourCC[1] = (byte) (0x30);
-			h.FourCC[2] = (byte) (0x64);
-			h.FourCC[3] = (byte) (0x62);
-			FourCC[0] = (byte) (0x30);
-			FourCC[1] = (byte) (0x30);
-			FourCC[2] = (byte) (0x64);
-			FourCC[3] = (byte) (0x62);
-			h.FrameSize = i;
+			h.FourCC[0] = 0x30;
+			h.FourCC[1] = 0x30;
+			h.FourCC[2] = 0x64;
+			h.FourCC[3] = 0x62;
+			FourCC[0] = 0x30;
+			FourCC[1] = 0x30;
+			FourCC[2] = 0x64;
+			FourCC[3] = 0x62;
+			h.FrameSize = length;
 			Util.intToByteArray_LSB(0x10, index_dwFlags);
 			// The offset is captured before it is advanced, so the entry points at this chunk.
 			Util.intToByteArray_LSB(mp4.m_mp4para.dwChunkOffset, index_dwChunkOffset);
@@ -842,7 +842,7 @@ namespace AiBallAPI
 				this.avi_info.fd.Write(h.FourCC, 0, 4);
 				Util.intToByteArray_LSB(h.FrameSize, h.FccFrameSize);
 				this.avi_info.fd.Write(h.FccFrameSize, 0, 4);
-				this.avi_info.fd.Write(abyte0, 0, h.FrameSize);
+				this.avi_info.fd.Write(data, 0, h.FrameSize);
 				this.avi_info.fd.Write(new byte[1], 0, padded - h.FrameSize);
 			}
 			catch (Exception e)
@@ -875,10 +875,10 @@ namespace AiBallAPI
 		#region // write audio
 		
 		/// <summary>
-		/// Appends one audio chunk of i bytes and its index entry. The audio length grows by the
-		/// number of sample frames.
+		/// Appends one audio chunk of length bytes and its index entry. The audio length grows by
+		/// the number of sample frames.
 		/// </summary>
-		public void  AviWriteAudio(sbyte[] abyte0, int i)
+		public void  AviWriteAudio(sbyte[] data, int length)
 		{
 			AviRecord.MOVI_HEADER h = new AviRecord.MOVI_HEADER();
 			AviRecord.AVI_FILE_HEADER file_head;
@@ -890,15 +890,15 @@ namespace AiBallAPI
 			byte[] index_dwChunkOffset = new byte[4];
 			byte[] index_dwChunkLength = new byte[4];
 			
-			h.FourCC[0] = (byte) (0x30);
-			h.FourCC[1] = (byte) (0x31);
-			h.FourCC[2] = (byte) (0x77);
-			h.FourCC[3] = (byte) (0x62);
-			h.FrameSize = i;
-			FourCC[0] = (byte) (0x30);
-			FourCC[1] = (byte) (0x31);
-			FourCC[2] = (byte) (0x77);
-			FourCC[3] = (byte) (0x62);
+			h.FourCC[0] = 0x30;
+			h.FourCC[1] = 0x31;
+			h.FourCC[2] = 0x77;
+			h.FourCC[3] = 0x62;
+			h.FrameSize = length;
+			FourCC[0] = 0x30;
+			FourCC[1] = 0x31;
+			FourCC[2] = 0x77;
+			FourCC[3] = 0x62;
 			Util.intToByteArray_LSB(0x10, index_dwFlags);
 			Util.intToByteArray_LSB(mp4.m_mp4para.dwChunkOffset, index_dwChunkOffset);
 			Util.intToByteArray_LSB(h.FrameSize, index_dwChunkLength);
@@ -910,10 +910,10 @@ namespace AiBallAPI
 				Util.intToByteArray_LSB(h.FrameSize, h.FccFrameSize);
 				this.avi_info.fd.Write(h.FccFrameSize, 0, 4);
 				{
-					byte[] buf = new byte[abyte0.Length];
+					byte[] buf = new byte[data.Length];
 					// BlockCopy keeps the bit pattern of each signed byte in the unsigned buffer.
-					System.Buffer.BlockCopy(abyte0, 0, buf, 0, abyte0.Length);
-					this.avi_info.fd.Write(buf, 0, i);
+					System.Buffer.BlockCopy(data, 0, buf, 0, data.Length);
+					this.avi_info.fd.Write(buf, 0, length);
 				}
 			}
 			catch (Exception e)
@@ -974,11 +974,11 @@ namespace AiBallAPI
 			
 			avi_info.audio.nSamplesPerSec = 8000;
 			avi_info.audio.nChannels = 1;
-			avi_info.audio.wBitsPerSample = (short) (16);
+			avi_info.audio.wBitsPerSample = 16;
 			// For 1 channel at 16 bits, the block align is 2 bytes.
 			avi_info.audio.nBlockAlign = (short) (avi_info.audio.nChannels * avi_info.audio.wBitsPerSample / 8);
 			// 8000 samples times 2 bytes gives 16000 bytes per second.
-			avi_info.audio.nAvgBytesPerSec = (int) avi_info.audio.nSamplesPerSec * avi_info.audio.nBlockAlign;
+			avi_info.audio.nAvgBytesPerSec = avi_info.audio.nSamplesPerSec * avi_info.audio.nBlockAlign;
 			avi_info.audio.cbSize = 32;
 			
 			m_filename = filename;
