@@ -22,9 +22,9 @@ namespace AiBallAPI
 			pcm[pcmOffset++] = adpcm[adpcmOffset++];
             // The first two bytes are the initial sample, little-endian; the high byte keeps its
             // sign.
-            int lastsample = ( ((((int)pcm[0]) & 255)) | (((int)pcm[1]) << 8));
+            int lastsample = ((pcm[0] & 255) | (pcm[1] << 8));
             // Header byte 2 is the starting step index; byte 3 is skipped.
-            int stepTableIndex = (int)adpcm[adpcmOffset++];
+            int stepTableIndex = adpcm[adpcmOffset++];
             adpcmOffset++;
             bool topNibble = false;
             for (int i = 1; i < BLOCKSAMPLES; i++)

@@ -268,20 +268,20 @@ namespace AiBallAPI
                             {
                                 if (_startTime == 0)
                                 {
-                                    _startTime = (int)(DateTime.Now.Millisecond);
+                                    _startTime = DateTime.Now.Millisecond;
                                 }
                             }
 
                             // Part header: byte 0 reset flag, bytes 1..4 audio length
                             // (big-endian), 5..8 frame index, 9 flags, 10 audio buffer reset
                             // count.
-                            _resetFlag = (int)img[0];
+                            _resetFlag = img[0];
                             int imgsize = Util.byteArrayToInt_MSB(img, 1);
 
                             // get image count for AVI recording
                             _imgCurrentIndex = Util.byteArrayToInt_MSB(img, 5);
-                            int imgFlags = ((int)img[9]); // not currently used
-                            _resetAudioBufferCount = (int)(img[10]);
+                            int imgFlags = img[9]; // not currently used
+                            _resetAudioBufferCount = img[10];
 
                             sbyte[] audio = null;
                             if (imgsize > 0)
