@@ -522,7 +522,7 @@ namespace AiBallAPI
 				this.avi_info.fd.Write(buf4, 0, 4);
 				
 				file_head.AVIStreamHeader2.wSuggestedBufferSize = 1024;
-				Util.intToByteArray_LSB(1010, buf4);
+				Util.intToByteArray_LSB(GlobalConfig.MAX_AUDIO_BUF_LEN, buf4);
 				this.avi_info.fd.Write(buf4, 0, 4);
 				file_head.AVIStreamHeader2.wQuality = 2000;
 				Util.intToByteArray_LSB(file_head.AVIStreamHeader2.wQuality, buf4);
@@ -972,7 +972,7 @@ namespace AiBallAPI
 			
 			avi_info.audio.wFormatTag = 0x0001;
 			
-			avi_info.audio.nSamplesPerSec = 8000;
+			avi_info.audio.nSamplesPerSec = ADPCMDecoder.SAMPLERATE;
 			avi_info.audio.nChannels = 1;
 			avi_info.audio.wBitsPerSample = 16;
 			// For 1 channel at 16 bits, the block align is 2 bytes.
