@@ -282,7 +282,7 @@ namespace AiBallMultiview
         this.PbAiball_Conn.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
         this.PbAiball_Conn.TabIndex = 54;
         this.PbAiball_Conn.TabStop = false;
-        this.PbAiball_Conn.Click += new System.EventHandler(this.PbAiball4_Click);
+        this.PbAiball_Conn.Click += new System.EventHandler(this.PbAiball_Conn_Click);
         // 
         // label_name
         // 
@@ -524,7 +524,7 @@ namespace AiBallMultiview
         this.Bt_Pre.TabIndex = 66;
         this.Bt_Pre.UseVisualStyleBackColor = false;
         this.Bt_Pre.EnabledChanged += new System.EventHandler(this.button_inactive);
-        this.Bt_Pre.Click += new System.EventHandler(this.Pre_Click);
+        this.Bt_Pre.Click += new System.EventHandler(this.Bt_Pre_Click);
         this.Bt_Pre.MouseDown += new System.Windows.Forms.MouseEventHandler(this.button_down);
         this.Bt_Pre.MouseEnter += new System.EventHandler(this.button_over);
         this.Bt_Pre.MouseLeave += new System.EventHandler(this.button_up);
@@ -765,7 +765,7 @@ namespace AiBallMultiview
         /// Guards _ms, which Read replaces, between OnPCM and Read.
         /// </summary>
         readonly object _msLock = new object();
-        int k = 0;
+        int nextTile = 0;
         bool _searching;
         int intention = 0;
         #endregion
@@ -944,7 +944,7 @@ namespace AiBallMultiview
 
         }
         #endregion
-        private void Disconnec_multi()
+        private void Disconnect_multi()
         {
             if (multi != null)
                 multi.disconnect();
@@ -957,7 +957,7 @@ namespace AiBallMultiview
         }
 
         /// <summary>
-        /// Assumes _conn was set by connec; it is reached only from the single view.
+        /// Assumes _conn was set by connect_aiball; it is reached only from the single view.
         /// </summary>
         private void btDisconnect_Click(object sender, EventArgs e)
         {
@@ -972,9 +972,9 @@ namespace AiBallMultiview
         /// </summary>
         private void Connect()
         {
-            connec(lstAiBall.SelectedItem.ToString());
+            connect_aiball(lstAiBall.SelectedItem.ToString());
             PbAiball_Conn.Visible = true;
-            Disconnec_multi();
+            Disconnect_multi();
         }
         #endregion
         #endregion
@@ -1041,15 +1041,15 @@ namespace AiBallMultiview
         /// </summary>
         private void GO_BACK_SEARCH(String[] ips)
         {
-            this.cam_name__reset();
+            this.cam_name_reset();
             lblSearchStatus.Text = ips.Length + " Ai-Balls found";
             Bt_Search.Enabled = true;
             item = ips;
             Length = ips.Length;
-            search_connec();
+            search_connect();
             ip_text();
         }
-        private void cam_name__reset()
+        private void cam_name_reset()
         {
             label_cam.ResetText();
             label_cam1.ResetText();
@@ -1093,7 +1093,7 @@ namespace AiBallMultiview
         }
         #endregion
         #region combine back with conn
-        private void search_connec()
+        private void search_connect()
         {
             Thread.Sleep(5);
                 for (int walt = 0; walt < 100; walt++) ;//walt control
@@ -1141,7 +1141,7 @@ namespace AiBallMultiview
         /// Registers this form as observer, so frames, PCM, status and errors for the single view
         /// arrive through the IAiBallObserver methods below.
         /// </summary>
-        private void connec(String ip)
+        private void connect_aiball(String ip)
         {
             _conn = _engine.AddAiBallConnection(ip);
             _conn.AddObserver(this);
@@ -1179,7 +1179,7 @@ namespace AiBallMultiview
             flag = 0;
             if (ping)
             {
-                lstAiBall.Items.Clear(); ;
+                lstAiBall.Items.Clear();
                 lstAiBall.Items.Add(ip);
                 // Connect reads lstAiBall.SelectedItem, so the IP must be selected before the
                 // call. It is deselected again afterwards.
@@ -1229,7 +1229,7 @@ namespace AiBallMultiview
             catch (Exception)
             {
             }
-            Disconnec_multi();
+            Disconnect_multi();
         }
         /// <summary>
         /// Starts audio playback and loads settings. If WaveOut cannot be created, the exception is
@@ -1311,10 +1311,10 @@ namespace AiBallMultiview
         {
             if (!InvokeRequired)
             {
-                // Only one of the four tiles is decoded per tick, in turn through k = 0,1,2,3. At
-                // the 50 ms timer interval, each tile gets a new frame every 200 ms, while all
-                // four PictureBoxes are reassigned every tick.
-                switch (k)
+                // Only one of the four tiles is decoded per tick, in turn through nextTile =
+                // 0,1,2,3. At the 50 ms timer interval, each tile gets a new frame every 200 ms,
+                // while all four PictureBoxes are reassigned every tick.
+                switch (nextTile)
                 {
                     case 0:
                         if (aData != null)
@@ -1327,7 +1327,7 @@ namespace AiBallMultiview
                             // the last frame.
                             img[0] = Resources.Nulldisplay;
                         }
-                        k = 1;
+                        nextTile = 1;
                         break;
                     case 1:
                         if (bData != null)
@@ -1338,7 +1338,7 @@ namespace AiBallMultiview
                         {
                             img[1] = Resources.Nulldisplay;
                         }
-                        k = 2;
+                        nextTile = 2;
                         break;
                     case 2:
                         if (cData != null)
@@ -1349,7 +1349,7 @@ namespace AiBallMultiview
                         {
                             img[2] = Resources.Nulldisplay;
                         }
-                        k = 3;
+                        nextTile = 3;
                         break;
                     case 3:
                         if (dData != null)
@@ -1360,7 +1360,7 @@ namespace AiBallMultiview
                         {
                             img[3] = Resources.Nulldisplay;
                         }
-                        k = 0;
+                        nextTile = 0;
                         break;
                 }
                 for (int walt = 0; walt < 1000; walt++) ;//walt control
@@ -1417,7 +1417,7 @@ namespace AiBallMultiview
         /// deliberate disconnect from showing "lost the signal". Unlike Bt_Multi, it also re-pings
         /// every camera and blanks the ones that do not answer.
         /// </summary>
-        private void PbAiball4_Click(object sender, EventArgs e)
+        private void PbAiball_Conn_Click(object sender, EventArgs e)
         {
             lblSearchStatus.Text = "";
             intention = 0;
@@ -1438,7 +1438,6 @@ namespace AiBallMultiview
         /// </summary>
         private void ip_conn()
         {
-            // This k is a local loop variable, not the field that rotates the tile decoding.
             for (var k = 0; k < item.Length; k++)
             {
                 if (!Ping_Connect(item[k]))
@@ -1637,7 +1636,7 @@ namespace AiBallMultiview
             page = 0;
             iptext_reset();
             this.return_view();
-            this.Disconnec_multi();
+            this.Disconnect_multi();
             if (_conn != null)
             {
                 _conn.Disconnect();
@@ -1658,7 +1657,7 @@ namespace AiBallMultiview
         }
         #endregion
         #region next and back
-        private void Pre_Click(object sender, EventArgs e)
+        private void Bt_Pre_Click(object sender, EventArgs e)
         {
             button_over(sender, e);
             if (page == 0)
@@ -2001,7 +2000,7 @@ namespace AiBallMultiview
             catch (Exception)
             {
             }
-            Disconnec_multi();
+            Disconnect_multi();
             Application.Exit();
         }
 
@@ -2029,8 +2028,7 @@ namespace AiBallMultiview
                 try
                 {
                     WritePrivateProfileString("PREFERENCE", "PATH", txtPath.Text, ConfigFilePath);
-                    var type = MessageBoxButtons.OK;
-                    MessageBox.Show("Settings saved successfully", "Ai-Ball Multivew", type);
+                    MessageBox.Show("Settings saved successfully", "Ai-Ball Multivew", MessageBoxButtons.OK);
 
                 }
                 catch (Exception )
