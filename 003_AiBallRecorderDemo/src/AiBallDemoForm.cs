@@ -62,7 +62,7 @@ namespace AiBallRecorderDemo
 		private static string mode;
 		private string profileXml;
 		private static AiBallAPI.AiBallConnection _conn;
-		private static string tmpconnection;
+		private static string lastAddress;
 		/// <summary>
 		/// The camera's address in ad-hoc mode: 192.168.2.1 unless AIBALL_ADHOC_ADDRESS names another.
 		/// </summary>
@@ -318,7 +318,7 @@ namespace AiBallRecorderDemo
 			this.rbtnAdhoc.TabIndex = 9;
 			this.rbtnAdhoc.Text = "Ad-Hoc/uAP";
 			this.rbtnAdhoc.UseVisualStyleBackColor = true;
-			this.rbtnAdhoc.CheckedChanged += new System.EventHandler(this.rbtnuAdhoc_CheckedChanged);
+			this.rbtnAdhoc.CheckedChanged += new System.EventHandler(this.rbtnAdhoc_CheckedChanged);
 			// 
 			// vistaButton3
 			// 
@@ -653,11 +653,7 @@ namespace AiBallRecorderDemo
 			{
 				try
 				{
-					DrawImageDelegate d = DrawImage;
-					object[] parameters = new object[2];
-					parameters[0] = aConn;
-					parameters[1] = aData;
-					Invoke(d, parameters);
+					Invoke(new DrawImageDelegate(DrawImage), aConn, aData);
 				}
 				catch (Exception ex)
 				{
@@ -685,11 +681,7 @@ namespace AiBallRecorderDemo
 			{
 				if (InvokeRequired)
 				{
-					UpdateRecordProgressDelegate d = UpdateRecordProgress;
-					object[] parameters = new object[2];
-					parameters[0] = aConn;
-					parameters[1] = bytesWritten;
-					Invoke(d, parameters);
+					Invoke(new UpdateRecordProgressDelegate(UpdateRecordProgress), aConn, bytesWritten);
 				}
 				else
 				{
@@ -708,10 +700,7 @@ namespace AiBallRecorderDemo
 		{
 			if (InvokeRequired)
 			{
-				SearchCompletedDelegate d = SearchCompleted;
-				object[] parameters = new object[1];
-				parameters[0] = ips;
-				Invoke(d, parameters);
+				Invoke(new SearchCompletedDelegate(SearchCompleted), new object[] { ips });
 			}
 			else
 			{
@@ -770,10 +759,7 @@ namespace AiBallRecorderDemo
 			{
 				if (InvokeRequired)
 				{
-					SetButtonStateDelegate d = SetButtonState;
-					object[] parameters = new object[1];
-					parameters[0] = status;
-					Invoke(d, parameters);
+					Invoke(new SetButtonStateDelegate(SetButtonState), status);
 				}
 				else
 				{
@@ -916,7 +902,7 @@ namespace AiBallRecorderDemo
 
 		}
 
-		private void rbtnuAdhoc_CheckedChanged(object sender, EventArgs e)
+		private void rbtnAdhoc_CheckedChanged(object sender, EventArgs e)
 		{
 			if (rbtnAdhoc.Checked)
 			{
@@ -1213,7 +1199,7 @@ namespace AiBallRecorderDemo
 				Array.Copy(b, 0, buffer, offset, count);
 				_ms.Dispose();
 				_ms = new MemoryStream();
-				_ms.Write(b, count, (b.Length - (count)));
+				_ms.Write(b, count, b.Length - count);
 				return count;
 			}
 		}
@@ -1435,7 +1421,7 @@ namespace AiBallRecorderDemo
 			}
 			// If the previous connection used the same address, it is torn down and unobserved
 			// first, so the engine does not hold two connections to one IP.
-			if (tmpconnection == infraIP || tmpconnection == AdHocAddress)
+			if (lastAddress == infraIP || lastAddress == AdHocAddress)
 			{
 				_conn.Disconnect();
 				_engine.RemoveAiBallConnection(_conn.IP);
@@ -1445,12 +1431,12 @@ namespace AiBallRecorderDemo
 			if (mode == "INFRA")
 			{
 				_conn = _engine.AddAiBallConnection(infraIP);
-				tmpconnection = infraIP;
+				lastAddress = infraIP;
 			}
 			else
 			{
 				_conn = _engine.AddAiBallConnection(AdHocAddress);
-				tmpconnection = AdHocAddress;
+				lastAddress = AdHocAddress;
 			}
 
 			_conn.AddObserver(this);
@@ -1492,29 +1478,29 @@ namespace AiBallRecorderDemo
 			// to the Videos folder that a first start offers as PATH.
 			GetPrivateProfileString("PREFERENCE", "PATH", "0", PathGetVal, 256, ConfigFilePath);
 
-			string tmp2;
-			tmp2 = PathGetVal.ToString();
+			string path;
+			path = PathGetVal.ToString();
 
-			if (tmp2.Length > 0 && tmp2 != "0")
+			if (path.Length > 0 && path != "0")
 			{
 				DateTime myDateTime = DateTime.Now;
 				int year = myDateTime.Year;
 				int month = myDateTime.Month;
 				int day = myDateTime.Day;
 				int hour = myDateTime.Hour;
-				int minute1 = myDateTime.Minute;
+				int minute = myDateTime.Minute;
 				int second = myDateTime.Second;
 				// Each field is padded to two digits so file names sort by time. Month 3 gives
 				// "03", and 9:04:07 gives "_090407", for a name of the form yyyyMMdd_HHmmss.avi.
 				string monthtmp = month < 10 ? "0" + month.ToString() : month.ToString();
 				string daytmp = day < 10 ? "0" + day.ToString() : day.ToString();
 				string hourtmp = hour < 10 ? "0" + hour.ToString() : hour.ToString();
-				string minutetmp = minute1 < 10 ? "0" + minute1.ToString() : minute1.ToString();
+				string minutetmp = minute < 10 ? "0" + minute.ToString() : minute.ToString();
 				string secondtmp = second < 10 ? "0" + second.ToString() : second.ToString();
 
 				string filename = year.ToString() + monthtmp + daytmp + "_" + hourtmp + minutetmp + secondtmp + ".avi";
 
-				_conn.StartRecording((PathGetVal.ToString() + "\\" + filename));
+				_conn.StartRecording(PathGetVal.ToString() + "\\" + filename);
 			}
 			else
 			{
@@ -1524,16 +1510,16 @@ namespace AiBallRecorderDemo
 				int month = myDateTime.Month;
 				int day = myDateTime.Day;
 				int hour = myDateTime.Hour;
-				int minute1 = myDateTime.Minute;
+				int minute = myDateTime.Minute;
 				int second = myDateTime.Second;
 				string monthtmp = month < 10 ? "0" + month.ToString() : month.ToString();
 				string daytmp = day < 10 ? "0" + day.ToString() : day.ToString();
 				string hourtmp = hour < 10 ? "0" + hour.ToString() : hour.ToString();
-				string minutetmp = minute1 < 10 ? "0" + minute1.ToString() : minute1.ToString();
+				string minutetmp = minute < 10 ? "0" + minute.ToString() : minute.ToString();
 				string secondtmp = second < 10 ? "0" + second.ToString() : second.ToString();
 
-				string filename2 = year.ToString() + monthtmp + daytmp + "_" + hourtmp + minutetmp + secondtmp + ".avi";
-				_conn.StartRecording((System.Environment.GetFolderPath(Environment.SpecialFolder.MyVideos) + "\\" + filename2));
+				string filename = year.ToString() + monthtmp + daytmp + "_" + hourtmp + minutetmp + secondtmp + ".avi";
+				_conn.StartRecording(System.Environment.GetFolderPath(Environment.SpecialFolder.MyVideos) + "\\" + filename);
 			}
 
 			System.Threading.Thread.EndThreadAffinity();
