@@ -953,7 +953,7 @@ namespace AiBallRecorderDemo
 					Wlan.WlanAvailableNetwork[] availNets = wlanInterface.GetAvailableNetworkList(0);
 					foreach (Wlan.WlanAvailableNetwork avail in availNets)
 					{
-						var dot11Signal = avail.dot11DefaultCipherAlgorithm;
+						var cipher = avail.dot11DefaultCipherAlgorithm;
 					}
 
 
@@ -979,8 +979,8 @@ namespace AiBallRecorderDemo
 					{
 
 						StringBuilder newSSid = new StringBuilder(256);
-						string test = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + "\\preference.ini" ;
-						GetPrivateProfileString("PREFERENCE", "SSID", "Trek Ai-Ball", newSSid, 256, test);
+						string iniPath = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + "\\preference.ini" ;
+						GetPrivateProfileString("PREFERENCE", "SSID", "Trek Ai-Ball", newSSid, 256, iniPath);
 						string nSSid = newSSid.ToString();
 						if (nSSid.Length > 0)
 						{
@@ -1064,8 +1064,8 @@ namespace AiBallRecorderDemo
 				{
 					foreach (Wlan.WlanProfileInfo p_info in wlanInterface.GetProfiles())
 					{
-						string Power;
-						Power = wlanInterface.GetProfileXml(p_info.profileName);
+						string storedXml;
+						storedXml = wlanInterface.GetProfileXml(p_info.profileName);
 					}
 
 					string _default_ssid = "Trek Ai-Ball";
@@ -1085,8 +1085,8 @@ namespace AiBallRecorderDemo
 					else
 					{
 						StringBuilder newSSid = new StringBuilder(100);
-						string test = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + "\\preference.ini";
-						GetPrivateProfileString("PREFERENCE", "SSID", "Trek Ai-Ball", newSSid, 100, test);
+						string iniPath = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + "\\preference.ini";
+						GetPrivateProfileString("PREFERENCE", "SSID", "Trek Ai-Ball", newSSid, 100, iniPath);
 						string nSSid = newSSid.ToString();
 						if (nSSid.Length > 0)
 						{
