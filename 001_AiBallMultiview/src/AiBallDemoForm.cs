@@ -475,7 +475,7 @@ namespace AiBallMultiview
         this.text_name.Size = new System.Drawing.Size(76, 13);
         this.text_name.TabIndex = 76;
         this.text_name.Visible = false;
-        this.text_name.KeyDown += new System.Windows.Forms.KeyEventHandler(this.text_name_Enter);
+        this.text_name.KeyDown += new System.Windows.Forms.KeyEventHandler(this.text_name_KeyDown);
         // 
         // label_cam
         // 
@@ -1775,7 +1775,7 @@ namespace AiBallMultiview
         /// </summary>
         public bool Ping_Connect(String ip)//Don't remove. It's use for can't connect Ai-Ball
         {
-            int close=0;
+            int answered=0;
             if ((ip != null) )
             {
                 this.ipAddress = IPAddress.Parse(ip);
@@ -1794,14 +1794,14 @@ namespace AiBallMultiview
                 pingSender.Dispose();
                 if (reply.Status == IPStatus.Success)
                 {
-                    close = 1;
+                    answered = 1;
                 }
                 else
                 {
-                    close = 0;
+                    answered = 0;
                 }
             }
-            if (close == 1)
+            if (answered == 1)
             {
                 return true;
             }
@@ -1876,23 +1876,23 @@ namespace AiBallMultiview
         /// existing INI entry with the same IP, or appends a new one the same way SearchCompleted
         /// does. Empty text is rejected and nothing is written.
         /// </summary>
-        private void text_name_Enter(object sender, System.Windows.Forms.KeyEventArgs e)
+        private void text_name_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
             if (e.KeyCode == Keys.Return)
             {
                 if (text_name.Text != "")
                 {
-                    int a = 0;
+                    int found = 0;
                     for (int i = 0; i < cam_num; i++)
                     {
                         if (IP == cam_ip[i])
                         {
                             cam_name[i] = text_name.Text;
                             WritePrivateProfileString("PREFERENCE", "CAM" + i + "_NAME", text_name.Text, ConfigFilePath);
-                            a = 1;
+                            found = 1;
                         }
                     }
-                    if (a == 0)
+                    if (found == 0)
                     {
                         cam_ip[cam_num] = IP;
                         cam_name[cam_num] = text_name.Text;
