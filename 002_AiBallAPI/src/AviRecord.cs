@@ -998,7 +998,7 @@ namespace AiBallAPI
 			
 			// Milliseconds, because one tick is 100 ns. The clock starts after the header is
 			// written.
-			avi_info.first_video_frame_time_stamp = System.DateTime.Now.Ticks / 10000;
+			avi_info.first_video_frame_time_stamp = System.DateTime.Now.Ticks / System.TimeSpan.TicksPerMillisecond;
 		}
 		#endregion
 		
@@ -1007,7 +1007,7 @@ namespace AiBallAPI
 		public void  Close()
 		{
 			// Must be set before AviClose, which uses it to compute the frame rate.
-			avi_info.end_video_frame_time_stamp = System.DateTime.Now.Ticks / 10000;
+			avi_info.end_video_frame_time_stamp = System.DateTime.Now.Ticks / System.TimeSpan.TicksPerMillisecond;
 			
 			AviClose();
 		}
