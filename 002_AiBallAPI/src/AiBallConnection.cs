@@ -369,24 +369,10 @@ namespace AiBallAPI
             }
 
             // An exception from any observer stops delivery of this frame to the remaining
-            // observers. A recording that can no longer be written is closed with what it holds,
-            // and the status returns to Streaming.
+            // observers.
             try
             {
-                lock (_recordLock)
-                {
-                    if (_status == ConnectionStatus.Recording)
-                    {
-                        try
-                        {
-                            _aviRecord.getImage(img, _imgCurrentIndex);
-                        }
-                        catch (Exception)
-                        {
-                            StopRecording();
-                        }
-                    }
-                }
+                WriteToRecording(() => _aviRecord.getImage(img, _imgCurrentIndex));
                 _imgidx++;
                 foreach (IAiBallObserver o in _observers.ToArray())
                 {
@@ -423,6 +409,28 @@ namespace AiBallAPI
         }
 
         /// <summary>
+        /// Hands the data to the recorder while recording. A recording that can no longer be
+        /// written is closed with what it holds, and the status returns to Streaming.
+        /// </summary>
+        private void WriteToRecording(Action write)
+        {
+            lock (_recordLock)
+            {
+                if (_status == ConnectionStatus.Recording)
+                {
+                    try
+                    {
+                        write();
+                    }
+                    catch (Exception)
+                    {
+                        StopRecording();
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Called whenever a small audio chunk is acquired
         /// </summary>
         /// <param name="pcm">PCM data</param>
@@ -431,20 +439,7 @@ namespace AiBallAPI
             // Listeners get a byte copy; the recorder receives the sbyte data.
             byte[] bytePcm = new byte[pcm.Length];
             System.Buffer.BlockCopy(pcm, 0, bytePcm, 0, pcm.Length);
-            lock (_recordLock)
-            {
-                if (_status == ConnectionStatus.Recording)
-                {
-                    try
-                    {
-                        _aviRecord.getAudio(pcm, _resetAudioBufferCount);
-                    }
-                    catch (Exception)
-                    {
-                        StopRecording();
-                    }
-                }
-            }
+            WriteToRecording(() => _aviRecord.getAudio(pcm, _resetAudioBufferCount));
 
             try
             {
