@@ -1500,7 +1500,7 @@ namespace AiBallRecorderDemo
 
 				string filename = year.ToString() + monthtmp + daytmp + "_" + hourtmp + minutetmp + secondtmp + ".avi";
 
-				_conn.StartRecording(PathGetVal.ToString() + "\\" + filename);
+				_conn.StartRecording(path + "\\" + filename);
 			}
 			else
 			{
