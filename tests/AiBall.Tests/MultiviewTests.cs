@@ -188,7 +188,8 @@ namespace AiBall.Tests
                     // Under thread checks Mono's message box on the worker thread fails.
                     if (!threadChecks) ui.WaitForMessage("We lost the signal", 5000);
                     ui.WaitFor(() => ui.Find<Panel>("Main_Panel").Visible, 5000, "main panel");
-                    Assert.False(ui.Find<Panel>("Connect_Panel").Visible);
+                    // The worker shows the main panel and hides the single view in two calls.
+                    ui.WaitFor(() => !ui.Find<Panel>("Connect_Panel").Visible, 1000, "single view hidden");
                 }
                 finally
                 {
